@@ -322,6 +322,8 @@ namespace UnityEngine
 		}
 
 		internal static List<GameObject> Live() { return objects.FindAll(g => !g.destroyed); }
+		/// <summary>The scene's live objects, in creation order.</summary>
+		public static List<GameObject> Objects() { return Live(); }
 
 		static List<MonoBehaviour> Running()
 		{
@@ -345,6 +347,7 @@ namespace UnityEngine
 			}
 			coroutines.RemoveAll(c => c.done);
 			foreach (MonoBehaviour m in Running()) if (m.started) Call(m, "LateUpdate", null, false);
+			GUI.drawn.Clear();
 			foreach (MonoBehaviour m in Running()) if (m.started) Call(m, "OnGUI", null, false);
 			if (pendingLoad != null) LoadStep();
 			Input.EndFrame();
@@ -377,7 +380,10 @@ namespace UnityEngine
 
 		internal static void Step(Coroutine co)
 		{
-			if (co.routine.MoveNext())
+			bool more;
+			try { more = co.routine.MoveNext(); }
+			catch (Exception e) { Debug.LogException(e); more = false; }
+			if (more)
 			{
 				co.waitFor = co.routine.Current;
 				if (co.waitFor is WaitForSeconds s) co.resumeAt = Time.time + s.seconds;

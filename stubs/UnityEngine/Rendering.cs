@@ -217,13 +217,15 @@ namespace UnityEngine
 		public Rect pixelInset;
 		public Color color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
 
-		/// <summary>The element's screen rect: its position times the screen plus pixelInset.</summary>
+		/// <summary>The element's screen rect: its position times the screen plus pixelInset; a local scale adds
+		/// that fraction of the screen, centred on the position.</summary>
 		public Rect ScreenRect
 		{
 			get
 			{
-				Vector3 p = transform.position;
-				return new Rect(p.x * Screen.width + pixelInset.x, p.y * Screen.height + pixelInset.y, pixelInset.width, pixelInset.height);
+				Vector3 p = transform.position, s = transform.localScale;
+				return new Rect(p.x * Screen.width - s.x * Screen.width * 0.5f + pixelInset.x, p.y * Screen.height - s.y * Screen.height * 0.5f + pixelInset.y,
+					s.x * Screen.width + pixelInset.width, s.y * Screen.height + pixelInset.height);
 			}
 		}
 		public override bool HitTest(Vector3 s) { return enabled && gameObject.activeInHierarchy && ScreenRect.Contains(s); }
