@@ -1,0 +1,68 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class StartTests
+{
+	[Fact]
+	public void J1_J2_StarterLoadsTheViewerWhichOpensTheDefaultProject()
+	{
+		using (var v = new Viewer())
+		{
+			var progress = Engine.Objects().Single(g => g.name == "LoadProgress").GetComponent<Renderer>().material;
+			v.Frames(2);
+			Assert.InRange(progress.GetFloat("_Progress"), 0.1f, 0.9f);
+			Assert.Null(Scene.Manager);
+			v.Shown("Gate");
+			Assert.True(v.Logged("connection ok"));
+			Assert.Equal(Viewer.Expected(121, 502), v.Faces());
+			Assert.Equal(3, v.Buttons.Buttons.Count(b => b));
+			Assert.True(v.Pdm.logoObject.activeSelf);
+			Assert.Equal(Viewer.Colour("logo121.png"), Viewer.Hex((Texture2D)v.Pdm.logoObject.GetComponent<GUITexture>().texture));
+			Assert.True(File.Exists(v.File("projects_list.bj")));
+			Assert.Contains("\"Old Town\"", File.ReadAllText(v.File("projects/proj_121.txt")));
+			Assert.True(File.Exists(v.File("images/p121_c502_f0.png")));
+		}
+	}
+
+	[Fact]
+	public void J2_LaunchUriOpensItsProjectWithFilesFromTheAlternativeServer()
+	{
+		string afs = "file://" + Path.Combine(Viewer.Repo, "stubs", "ContentServer", "data") + "/";
+		using (var v = new Viewer(o => { o.Uri = "cubeviewer://open?erid=122&afs=" + afs; }))
+		{
+			v.Shown("Pier");
+			Assert.Equal("Harbour", v.Pdm.projectName);
+			Assert.Equal(Viewer.Expected(122, 601), v.Faces());
+			Assert.False(v.Pdm.logoObject.activeSelf);
+			Assert.True(v.Logged("found params: erid=122&afs="));
+			Assert.Equal(afs + "Files/", v.Pdm.GetFileServer());
+		}
+	}
+
+	[Fact]
+	public void J2_UnknownProjectLogsTheServersErrorAndShowsNothing()
+	{
+		using (var v = new Viewer(o => o.Uri = "cubeviewer://open?rid=999"))
+		{
+			v.Until(() => v.Logged("no such resource: 999"));
+			v.Frames(40);
+			Assert.Empty(v.Pdm.projectName);
+			Assert.True(string.IsNullOrEmpty(v.Title));
+			Assert.Empty(v.Buttons.Buttons);
+			Assert.False(v.Logged("Exception"));
+		}
+	}
+
+	[Fact]
+	public void J3_CachesEveryFaceAndPreviewInTheBackground()
+	{
+		using (var v = new Viewer())
+		{
+			var all = Directory.GetFiles(Path.Combine(Viewer.Repo, "stubs", "ContentServer", "data", "Files"), "p121_*").Select(Path.GetFileName).ToArray();
+			Assert.Equal(21, all.Length);
+			v.Until(() => all.All(f => File.Exists(v.File("images/" + f))));
+		}
+	}
+}

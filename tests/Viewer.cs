@@ -1,0 +1,125 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Test helper: the in-process content server, a fresh data folder and the example's scenes,
+/// stepped with a fixed frame delta.</summary>
+public class Viewer : IDisposable
+{
+	public const float Dt = 0.05f;
+	public static readonly string Repo = FindRepo();
+	static ContentServer server;
+	public readonly Options Options;
+
+	static string FindRepo()
+	{
+		string d = AppContext.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(d, "stubs", "ContentServer", "data"))) d = Path.GetDirectoryName(d);
+		return d;
+	}
+
+	public static string ServerUrl
+	{
+		get
+		{
+			if (server == null)
+			{
+				var probe = new TcpListener(IPAddress.Loopback, 0);
+				probe.Start();
+				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+				probe.Stop();
+				server = new ContentServer(port, Path.Combine(Repo, "stubs", "ContentServer", "data"));
+			}
+			return server.Url;
+		}
+	}
+
+	public Viewer(Action<Options> set = null, string data = null)
+	{
+		Options = new Options { Server = ServerUrl, Data = data ?? Path.Combine(Path.GetTempPath(), "cv-test-" + Guid.NewGuid().ToString("N")) };
+		if (set != null) set(Options);
+		Scene.Manager = null;
+		Scene.Start(Options);
+	}
+
+	public ProjectDownloadManager Pdm { get { return Scene.Manager; } }
+	public cubeButtons Buttons { get { return Pdm.buttonsManager.GetComponent<cubeButtons>(); } }
+	public string Title { get { return Pdm.titleObject.GetComponent<GUIText>().text; } }
+	public string File(string rel) { return Path.Combine(Options.Data, rel); }
+
+	public void Frames(int n) { for (int i = 0; i < n; i++) Engine.Frame(Dt); }
+
+	/// <summary>Steps frames until the condition holds; downloads run in the background meanwhile.</summary>
+	public void Until(Func<bool> condition, float seconds = 30)
+	{
+		DateTime end = DateTime.Now.AddSeconds(seconds);
+		while (!condition())
+		{
+			Assert.True(DateTime.Now < end, "timed out waiting");
+			Engine.Frame(Dt);
+			System.Threading.Thread.Sleep(1);
+		}
+	}
+
+	/// <summary>Runs until the scene is loaded and the named cube is shown with the screen fully lit.</summary>
+	public void Shown(string title)
+	{
+		Until(() => Scene.Manager != null && Title == title && RenderSettings.ambientLight.r >= 1);
+	}
+
+	public void Tap(float x, float y)
+	{
+		Input.SetTouches(new Vector2(x, y));
+		Frames(2);
+		Input.ReleaseTouches();
+		Frames(2);
+	}
+
+	public void Hold(float x, float y, float seconds)
+	{
+		Input.SetTouches(new Vector2(x, y));
+		Frames((int)(seconds / Dt) + 2);
+		Input.ReleaseTouches();
+		Frames(2);
+	}
+
+	/// <summary>The centre colour of each of the cube's six materials, as RRGGBB.</summary>
+	public string[] Faces()
+	{
+		return Pdm.displayObject.GetComponent<Renderer>().materials.Select(m => Hex((Texture2D)m.mainTexture)).ToArray();
+	}
+
+	public static string Hex(Texture2D t)
+	{
+		Color c = t.GetPixel(t.width / 2, t.height / 2);
+		return string.Format("{0:X2}{1:X2}{2:X2}", (int)(c.r * 255 + 0.5f), (int)(c.g * 255 + 0.5f), (int)(c.b * 255 + 0.5f));
+	}
+
+	/// <summary>The colour of a sample image of the content server.</summary>
+	public static string Colour(string file)
+	{
+		var t = new Texture2D(1, 1);
+		t.LoadImage(System.IO.File.ReadAllBytes(Path.Combine(Repo, "stubs", "ContentServer", "data", "Files", file)));
+		return Hex(t);
+	}
+
+	/// <summary>Material 0..5 hold face_5, face_4, face_2, face_0, face_3, face_1.</summary>
+	public static string[] Expected(int project, int cube)
+	{
+		return new[] { 5, 4, 2, 0, 3, 1 }.Select(f => Colour("p" + project + "_c" + cube + "_f" + f + ".png")).ToArray();
+	}
+
+	public bool Logged(string text) { lock (Debug.log) return Debug.log.Any(l => l.Contains(text)); }
+
+	public void Dispose()
+	{
+		Input.ReleaseTouches();
+		try { Directory.Delete(Options.Data, true); } catch (Exception) { }
+	}
+}
