@@ -81,6 +81,16 @@ public class Viewer : IDisposable
 		Frames(2);
 	}
 
+	/// <summary>Taps the middle of an object's picture (its GUITexture, or its pin's image).</summary>
+	public void Tap(GameObject target)
+	{
+		GUITexture t = target.GetComponent<GUITexture>() ?? target.GetComponent<pin_script>().image;
+		Rect r = t.ScreenRect;
+		Tap(r.x + r.width / 2, r.y + r.height / 2);
+	}
+
+	public GameObject Link(string name) { return Engine.Objects().Single(g => g.name == "Link(Clone)_" + name && g.activeSelf); }
+
 	public void Hold(float x, float y, float seconds)
 	{
 		Input.SetTouches(new Vector2(x, y));

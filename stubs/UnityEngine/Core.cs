@@ -316,6 +316,7 @@ namespace UnityEngine
 			foreach (GameObject g in objects.ToArray()) g.destroyed = true;
 			objects.Clear(); coroutines.Clear(); scenes.Clear(); pendingLoad = null;
 			Time.Reset(); Input.Reset(); Application.Reset(); Screen.Reset(); Camera.current = null;
+			lock (Debug.log) Debug.log.Clear();
 			RenderSettings.ambientLight = Color.black; GUI.skin = null; GUIUtility.clipboard = "";
 			WebCamTexture.frame = null; AndroidJavaObject.launchData = null;
 			GvrViewer.Instance = null;
