@@ -187,6 +187,7 @@ public static class Scene
 		Tex(pdm._trashButton, new Rect(-69, 5, 64, 64));
 		pdm._trashButton.SetActive(false);
 		pdm.listItemPrefab = Engine.MakePrefab(Pin("ListItem", null, true));
+		pdm.listItemPrefab.GetComponent<pin_script>()._layout = ELayout.Horizontal;
 
 		pdm.touch_marker = Marker("TouchMarker", manager.transform, EScreenAlign.esaMiddle);
 		pdm.touch_marker.GetComponent<screenspace>().followFinger = true;

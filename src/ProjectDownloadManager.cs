@@ -1167,7 +1167,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 					_www.Dispose();
 					_www = null;
 					SaveProjectJSON(_json);
-					_imagesInUse[_json._get("main")._get("logo").toString()] = 1;
+					if (!_json._get("main")._get("logo").isNull()) _imagesInUse[_json._get("main")._get("logo").toString()] = 1;
 					int _cubCs = _json._get("main")._get("cube_count").toIntDef(0);
 					for (int y=0;y<_cubCs;y++) {
 						json _cubObj = _json._get("cubes")._get(y);
@@ -1186,7 +1186,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 		System.IO.DirectoryInfo imagesDir = new System.IO.DirectoryInfo (Application.persistentDataPath +"/images/");
 		var _fis = imagesDir.GetFiles();
 		for (int x=0;x<_fis.Length;x++) {
-			string fname = Application.persistentDataPath +"/images/" + _fis[x].ToString();
+			string fname = Application.persistentDataPath +"/images/" + _fis[x].Name;
 			string _tn = System.IO.Path.GetFileName(_fis[x].ToString());
 			if (!_imagesInUse.ContainsKey(_tn)) System.IO.File.Delete(fname);
 		}

@@ -16,6 +16,7 @@ public class Viewer : IDisposable
 	public static readonly string Repo = FindRepo();
 	static ContentServer server;
 	public readonly Options Options;
+	readonly bool ownsData;
 
 	static string FindRepo()
 	{
@@ -43,6 +44,7 @@ public class Viewer : IDisposable
 	public Viewer(Action<Options> set = null, string data = null)
 	{
 		Options = new Options { Server = ServerUrl, Data = data ?? Path.Combine(Path.GetTempPath(), "cv-test-" + Guid.NewGuid().ToString("N")) };
+		ownsData = data == null || Path.GetFileName(data).StartsWith("cv-test-");
 		if (set != null) set(Options);
 		Scene.Manager = null;
 		Scene.Start(Options);
@@ -130,6 +132,6 @@ public class Viewer : IDisposable
 	public void Dispose()
 	{
 		Input.ReleaseTouches();
-		try { Directory.Delete(Options.Data, true); } catch (Exception) { }
+		if (ownsData) try { Directory.Delete(Options.Data, true); } catch (Exception) { }
 	}
 }
