@@ -201,6 +201,7 @@ public static class Scene
 		pdm.vrCursor.SetActive(false);
 
 		pdm.linkPrefabObject = Engine.MakePrefab(Pin("Link", null));
+		pdm.linkPrefabObject.GetComponent<pin_script>().image.pixelInset = new Rect(0, -8, 0, 0);
 		GameObject qr = new GameObject("QRReader");
 		Add<CameraImageAccess>(qr);
 		pdm.QRC_prefab = Engine.MakePrefab(qr);
