@@ -62,10 +62,7 @@ public class CacheTests
 			v.Until(() => Items().Length == 2);
 			v.Frames(20);
 			Transform list = v.Pdm.cacheListButtonDrager.transform;
-			Input.SetTouches(new Vector2(100, 10));
-			v.Frames(2);
-			Input.SetTouches(new Vector2(100, 58));
-			v.Frames(30);
+			v.Drag(100, 10, 100, 58);
 			Assert.True(list.localPosition.y > 0.7f);
 			Input.ReleaseTouches();
 			v.Frames(40);

@@ -27,10 +27,7 @@ public class LookTests
 			v.Shown("Gate");
 			Transform cam = Camera.main.transform;
 			float mult = Mathf.Lerp(0.35f, 0.6f, (60 - 25) / 65f);
-			Input.SetTouches(new Vector2(600, 300));
-			v.Frames(2);
-			Input.SetTouches(new Vector2(728, 372));
-			v.Frames(60);
+			v.Drag(600, 300, 728, 372);
 			Input.ReleaseTouches();
 			v.Frames(40);
 			// The orbit turns by the drag's share of the screen times the speed; the camera looks back at it.
@@ -74,10 +71,9 @@ public class LookTests
 			Assert.Equal(1 / 15f, copy.GetComponent<Renderer>().materials[3].GetFloat("_Cutoff"), 4);
 			Assert.False(v.Pdm.displayObject.GetComponent<Renderer>().materials[3].HasProperty("_Cutoff"));
 			float logoX = v.Pdm.logoObject.GetComponent<GUITexture>().pixelInset.x;
+			System.Action toggle = () => { ShowMenu(v); v.Tap(v.Buttons.vrButton); v.Frames(40); };
 
-			ShowMenu(v);
-			v.Tap(v.Buttons.vrButton);
-			v.Frames(40);
+			toggle();
 			Assert.True(stereo.anaglyph_active);
 			Assert.True(copy.activeSelf);
 			Assert.Equal(90f, Camera.main.fieldOfView, 1);
@@ -93,9 +89,7 @@ public class LookTests
 			Assert.Equal(TextAnchor.UpperCenter, v.Pdm.titleObject.GetComponent<GUIText>().anchor);
 			Assert.Equal(0.5f, v.Pdm.titleObject.transform.localPosition.x);
 
-			ShowMenu(v);
-			v.Tap(v.Buttons.vrButton);
-			v.Frames(40);
+			toggle();
 			Assert.False(stereo.anaglyph_active);
 			Assert.False(copy.activeSelf);
 			Assert.Equal(60f, Camera.main.fieldOfView, 1);

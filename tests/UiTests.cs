@@ -38,10 +38,7 @@ public class UiTests
 			v.Tap(v.Buttons.menuButton);
 			v.Frames(30);
 			Transform strip = v.Buttons.butDrag.transform;
-			Input.SetTouches(new Vector2(250, 100));
-			v.Frames(2);
-			Input.SetTouches(new Vector2(50, 100));
-			v.Frames(40);
+			v.Drag(250, 100, 50, 100);
 			Assert.True(strip.localPosition.x < -0.6f);
 			Input.ReleaseTouches();
 			v.Frames(40);

@@ -93,6 +93,15 @@ public class Viewer : IDisposable
 
 	public GameObject Link(string name) { return Engine.Objects().Single(g => g.name == "Link(Clone)_" + name && g.activeSelf); }
 
+	/// <summary>Puts a finger down, moves it and keeps it there for a while (still down).</summary>
+	public void Drag(float x0, float y0, float x1, float y1)
+	{
+		Input.SetTouches(new Vector2(x0, y0));
+		Frames(2);
+		Input.SetTouches(new Vector2(x1, y1));
+		Frames(40);
+	}
+
 	public void Hold(float x, float y, float seconds)
 	{
 		Input.SetTouches(new Vector2(x, y));
