@@ -134,7 +134,7 @@ public static class Program
 		{
 			if (!g.activeInHierarchy) continue;
 			GUIText text = g.GetComponent<GUIText>();
-			if (text && !string.IsNullOrEmpty(text.text)) s.AppendLine("text " + Path(g.transform) + ": \"" + text.text + "\"");
+			if (text && !string.IsNullOrEmpty(text.text)) s.AppendLine("text " + Path(g.transform) + " at " + g.transform.position + " " + text.anchor + ": \"" + text.text + "\"");
 			GUITexture tex = g.GetComponent<GUITexture>();
 			if (tex && tex.ScreenRect.width > 0) s.AppendLine("image " + Path(g.transform) + " " + tex.ScreenRect + " " + Hex(tex.texture));
 			pin3d_script p3 = g.GetComponent<pin3d_script>();
