@@ -31,7 +31,6 @@ namespace UnityEngine
 			else if (obj is Component c && !(c is Transform)) { c.gameObject.components.Remove(c); c.destroyed = true; }
 			else obj.destroyed = true;
 		}
-		public static void DontDestroyOnLoad(Object obj) { if (obj is GameObject go) go.keepOnLoad = true; else if (obj is Component c) c.gameObject.keepOnLoad = true; }
 
 		internal virtual Object Copy() { return (Object)MemberwiseClone(); }
 
@@ -57,7 +56,6 @@ namespace UnityEngine
 	{
 		internal readonly List<Component> components = new List<Component>();
 		internal bool activeSelfValue = true;
-		internal bool keepOnLoad;
 		internal bool isPrefab;
 		public string tag = "Untagged";
 		public int layer;
@@ -99,18 +97,7 @@ namespace UnityEngine
 			return null;
 		}
 		public T GetComponent<T>() where T : Component { return (T)GetComponent(typeof(T)); }
-		public T GetComponentInChildren<T>() where T : Component
-		{
-			T c = GetComponent<T>();
-			if (c) return c;
-			foreach (Transform ch in transform.children) { c = ch.gameObject.GetComponentInChildren<T>(); if (c) return c; }
-			return null;
-		}
 
-		public static GameObject Find(string name) { return Engine.Live().Find(g => g.name == name && g.activeInHierarchy); }
-		public static GameObject FindWithTag(string tag) { return Engine.Live().Find(g => g.tag == tag && g.activeInHierarchy); }
-
-		public void SendMessage(string method, object value = null) { foreach (Component c in components.ToArray()) Engine.Call(c, method, value, true); }
 		public void BroadcastMessage(string method, object value = null) { Engine.SendTree(this, method, true, value); }
 
 		internal void DestroyTree()
@@ -181,7 +168,6 @@ namespace UnityEngine
 		public string tag { get { return gameObject.tag; } }
 		public Component GetComponent(Type t) { return gameObject.GetComponent(t); }
 		public T GetComponent<T>() where T : Component { return gameObject.GetComponent<T>(); }
-		public void SendMessage(string method, object value = null) { gameObject.SendMessage(method, value); }
 		public void BroadcastMessage(string method, object value = null) { gameObject.BroadcastMessage(method, value); }
 	}
 
@@ -287,7 +273,6 @@ namespace UnityEngine
 			return co;
 		}
 		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
-		public void StopAllCoroutines() { foreach (Coroutine c in Engine.coroutines) if (c.owner == this) c.done = true; }
 		public static void print(object message) { Debug.Log(message); }
 	}
 
@@ -365,7 +350,7 @@ namespace UnityEngine
 
 		internal static void LoadScene(string scene)
 		{
-			foreach (GameObject g in Live()) if (!g.keepOnLoad && g.transform.parent == null && !g.destroyed) g.DestroyTree();
+			foreach (GameObject g in Live()) if (g.transform.parent == null && !g.destroyed) g.DestroyTree();
 			scenes[scene]();
 		}
 

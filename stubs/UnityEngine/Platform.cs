@@ -57,7 +57,6 @@ namespace UnityEngine
 			if (!Engine.scenes.ContainsKey(name)) throw new ArgumentException("scene not registered: " + name);
 			return Engine.pendingLoad = new AsyncOperation { scene = name };
 		}
-		public static void LoadLevel(string name) { Engine.LoadScene(name); }
 		internal static void Reset() { quitRequested = false; platform = RuntimePlatform.Android; internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; }
 	}
 

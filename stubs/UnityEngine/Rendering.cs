@@ -236,9 +236,6 @@ namespace UnityEngine
 		public string text;
 		public TextAnchor anchor;
 		public Material material;
-		public Font font;
-		public int fontSize;
-		public Color color = Color.white;
 		// No glyph layout in the stand-in, so text is never hit.
 		public override bool HitTest(Vector3 s) { return false; }
 	}
