@@ -95,12 +95,17 @@ public static class Program
 
 	static string Path(Transform t) { return t.parent == null ? t.name : Path(t.parent) + "/" + t.name; }
 
+	/// <summary>The colour of a texture's centre pixel, as RRGGBB.</summary>
+	public static string Rgb(Texture2D t)
+	{
+		Color c = t.GetPixel(t.width / 2, t.height / 2);
+		return ((int)(c.r * 255 + 0.5f)).ToString("X2") + ((int)(c.g * 255 + 0.5f)).ToString("X2") + ((int)(c.b * 255 + 0.5f)).ToString("X2");
+	}
+
 	static string Hex(Texture tex)
 	{
 		Texture2D t = tex as Texture2D;
-		if (t == null) return "none";
-		Color c = t.GetPixel(t.width / 2, t.height / 2);
-		return t.width + "x" + t.height + " #" + ((int)(c.r * 255 + 0.5f)).ToString("X2") + ((int)(c.g * 255 + 0.5f)).ToString("X2") + ((int)(c.b * 255 + 0.5f)).ToString("X2");
+		return t == null ? "none" : t.width + "x" + t.height + " #" + Rgb(t);
 	}
 
 	/// <summary>What the screen would show: texts, GUI textures, the cube's faces, camera, stereo and VR state.</summary>

@@ -46,7 +46,7 @@ public class CacheTests
 			Assert.True(v.Buttons.Hidden);
 			v.Frames(20);
 			Assert.Equal(new[] { "Old Town", "Harbour" }, Items().Select(g => g.GetComponent<pin_script>().text.text));
-			Assert.Equal(Viewer.Colour("p122_c601_prev.png"), Viewer.Hex((Texture2D)Item("Harbour").GetComponent<pin_script>().image.texture));
+			Assert.Equal(Viewer.Colour("p122_c601_prev.png"), Program.Rgb((Texture2D)Item("Harbour").GetComponent<pin_script>().image.texture));
 			v.Tap(Item("Harbour"));
 			v.Shown("Pier");
 			Assert.Equal("Harbour", v.Pdm.projectName);

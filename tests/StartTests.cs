@@ -19,7 +19,7 @@ public class StartTests
 			Assert.Equal(Viewer.Expected(121, 502), v.Faces());
 			Assert.Equal(3, v.Buttons.Buttons.Count(b => b));
 			Assert.True(v.Pdm.logoObject.activeSelf);
-			Assert.Equal(Viewer.Colour("logo121.png"), Viewer.Hex((Texture2D)v.Pdm.logoObject.GetComponent<GUITexture>().texture));
+			Assert.Equal(Viewer.Colour("logo121.png"), Program.Rgb((Texture2D)v.Pdm.logoObject.GetComponent<GUITexture>().texture));
 			Assert.True(File.Exists(v.File("projects_list.bj")));
 			Assert.Contains("\"Old Town\"", File.ReadAllText(v.File("projects/proj_121.txt")));
 			Assert.True(File.Exists(v.File("images/p121_c502_f0.png")));

@@ -113,21 +113,16 @@ public class Viewer : IDisposable
 	/// <summary>The centre colour of each of the cube's six materials, as RRGGBB.</summary>
 	public string[] Faces()
 	{
-		return Pdm.displayObject.GetComponent<Renderer>().materials.Select(m => Hex((Texture2D)m.mainTexture)).ToArray();
+		return Pdm.displayObject.GetComponent<Renderer>().materials.Select(m => Program.Rgb((Texture2D)m.mainTexture)).ToArray();
 	}
 
-	public static string Hex(Texture2D t)
-	{
-		Color c = t.GetPixel(t.width / 2, t.height / 2);
-		return string.Format("{0:X2}{1:X2}{2:X2}", (int)(c.r * 255 + 0.5f), (int)(c.g * 255 + 0.5f), (int)(c.b * 255 + 0.5f));
-	}
 
 	/// <summary>The colour of a sample image of the content server.</summary>
 	public static string Colour(string file)
 	{
 		var t = new Texture2D(1, 1);
 		t.LoadImage(System.IO.File.ReadAllBytes(Path.Combine(Repo, "stubs", "ContentServer", "data", "Files", file)));
-		return Hex(t);
+		return Program.Rgb(t);
 	}
 
 	/// <summary>Material 0..5 hold face_5, face_4, face_2, face_0, face_3, face_1.</summary>
