@@ -157,16 +157,17 @@ public class ProjectDownloadManager : MonoBehaviour {
 		if (!IsInsideFolder(path, folder)) return false;
 
 		if (!System.IO.File.Exists (path)) {
+			System.IO.FileStream fl = null;
 			try {
 				byte[] bytes=texture.EncodeToPNG();
 				if (bytes.Length>0) {
-					System.IO.FileStream fl = System.IO.File.Open (path, System.IO.FileMode.Create);
+					fl = System.IO.File.Open (path, System.IO.FileMode.Create);
 					System.IO.BinaryWriter bw = new System.IO.BinaryWriter(fl);
 					bw.Write(bytes);
 					fl.Close();
 					return true;
 				} else return false;
-			} catch (System.Exception ex) { return false; }
+			} catch (System.Exception ex) { if (fl!=null) fl.Close(); return false; }
 		} else return false;
 	}
 	
@@ -184,15 +185,16 @@ public class ProjectDownloadManager : MonoBehaviour {
 		if (!IsInsideFolder(path, folder)) return false;
 
 		if (!System.IO.File.Exists (path)) {
+			System.IO.FileStream fl = null;
 			try {
 				if (www.bytes.Length>0) {
-					System.IO.FileStream fl = System.IO.File.Open (path, System.IO.FileMode.Create);
+					fl = System.IO.File.Open (path, System.IO.FileMode.Create);
 					System.IO.BinaryWriter bw = new System.IO.BinaryWriter(fl);
 					bw.Write(www.bytes);
 					fl.Close();
 					return true;
 				} else return false;
-			} catch (System.Exception ex) { return false; }
+			} catch (System.Exception ex) { if (fl!=null) fl.Close(); return false; }
 		} else return false;
 	}
 	
@@ -319,7 +321,6 @@ public class ProjectDownloadManager : MonoBehaviour {
 	
 	public  IEnumerator _ApplyCube(int cubeNo) {
 		_priorityDownload++;
-		_priorityDownload--;
 		workCounter++;
 		int xx = 0;
 		DisableAllLinks();
@@ -350,7 +351,10 @@ public class ProjectDownloadManager : MonoBehaviour {
 			
 			print("starting cube " + startCube);
 			
-			if (startCube>=cubeCount) yield break;
+			if (startCube>=cubeCount) {
+				_priorityDownload--;
+				yield break;
+			}
 			json cCube = daJSON._get("cubes")._get(startCube);
 			
 			if (cCube == null || cCube.isNull()) {
@@ -387,42 +391,42 @@ public class ProjectDownloadManager : MonoBehaviour {
 							download_progress = www0.progress;
 							yield return new WaitForFixedUpdate();
 						}
-					} else www0 = null;
+					}
 					if (errorList[1]) {
 						www1 = new WWW(CheckTextureInCache(cCube._get("face_1").toString()));
 						while (!www1.isDone) {
 							download_progress = www1.progress + 1.0f;
 							yield return new WaitForFixedUpdate();
 						}
-					} else www1 = null;
+					}
 					if (errorList[2]) {
 						www2 = new WWW(CheckTextureInCache(cCube._get("face_2").toString()));
 						while (!www2.isDone) {
 							download_progress = www2.progress + 2.0f;
 							yield return new WaitForFixedUpdate();
 						}
-					} else www2 = null;
+					}
 					if (errorList[3]) {
 						www3 = new WWW(CheckTextureInCache(cCube._get("face_3").toString()));
 						while (!www3.isDone) {
 							download_progress = www3.progress + 3.0f;
 							yield return new WaitForFixedUpdate();
 						}
-					} else www3 = null;
+					}
 					if (errorList[4]) {
 						www4 = new WWW(CheckTextureInCache(cCube._get("face_4").toString()));
 						while (!www4.isDone) {
 							download_progress = www4.progress + 4.0f;
 							yield return new WaitForFixedUpdate();
 						}
-					} else www4 = null;
+					}
 					if (errorList[5]) {
 						www5 = new WWW(CheckTextureInCache(cCube._get("face_5").toString()));
 						while (!www5.isDone) {
 							download_progress = www5.progress + 5.0f;
 							yield return new WaitForFixedUpdate();
 						}
-					} else www5 = null;
+					}
 				}			
 	
 				while (true) {
@@ -1563,7 +1567,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 	public GameObject vrCursor;
 #pragma warning restore 414
 
-	public void Start() {
+	public IEnumerator Start() {
 		GetStartupParams();
 		if (launchParams.ContainsKey("rid")) int.TryParse(launchParams["rid"].ToString(),out resourceID); else
 			if (launchParams.ContainsKey("request")) int.TryParse(launchParams["request"].ToString(),out resourceID); else
@@ -1593,7 +1597,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 		WWW _wtest = default(WWW);
 		if (Application.isWebPlayer) serverReachable = true; else {
 			_wtest = new WWW(serverURL);
-			while (!_wtest.isDone) new WaitForSeconds(1.0f);
+			while (!_wtest.isDone) yield return new WaitForSeconds(1.0f);
 			serverReachable = string.IsNullOrEmpty(_wtest.error);
 		}
 		
@@ -1667,7 +1671,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 						while (!www.isDone && !quiting) yield return new WaitForFixedUpdate();
 						if (writerIco) writerIco.SetActive(true);
 						yield return new WaitForFixedUpdate();
-						SaveWWWTextureToCache(www,_str);
+						if (string.IsNullOrEmpty(www.error)) SaveWWWTextureToCache(www,_str);
 						if (writerIco) writerIco.SetActive(false);
 						yield return new WaitForFixedUpdate();
 						www.Dispose();

@@ -55,12 +55,12 @@ public class cubeButtons : MonoBehaviour
         fFullName = fFullName + Path.GetFileName(((string)RuntimeServices.Coerce(fileName, typeof(string))));
         if (!File.Exists(fFullName))
         {
-            
+            System.IO.FileStream file = null;
             try
             {
                 if(www.bytes.Length > 0)                
                 {
-                    System.IO.FileStream file = File.Open(fFullName, FileMode.Create);
+                    file = File.Open(fFullName, FileMode.Create);
                     System.IO.BinaryWriter binary = new BinaryWriter(file);
                     binary.Write(www.bytes);
                     file.Close();
@@ -69,6 +69,7 @@ public class cubeButtons : MonoBehaviour
             }
             catch (Exception)
             {
+                if (file != null) file.Close();
                 return false;
             }
         }
@@ -201,9 +202,13 @@ public class cubeButtons : MonoBehaviour
             float shift = buttonImageSize + buttonOffset.x;
             Vector3 Pos = new Vector3(DPITester.DPIScale(shift * i + buttonImageSize * 0.5f + buttonOffset.x), -DPITester.DPIScale(buttonOffset.y + buttonImageSize), 0.5f);
             Buttons[i].GetComponent<pin_script>().InitializeSS(Pos, _name);
+            GameObject button = Buttons[i];
 
             WWW www = new WWW(_image);
             yield return www;
+            // Clear may have dropped or replaced this button while its image was downloading.
+            if (Buttons == null || i >= Buttons.Length || Buttons[i] != button)
+                yield break;
 
             GUITexture image = Buttons[i].GetComponent<pin_script>().image;
             if ((bool)image)
@@ -231,8 +236,8 @@ public class cubeButtons : MonoBehaviour
             Buttons[i].SetActive(true);
             Buttons[i].transform.parent = butDrag.transform;
             Buttons[i].layer = 5;
-            // Caching is skipped in the web player.
-            if (!Application.isWebPlayer)
+            // Caching is skipped in the web player and for a failed download.
+            if (!Application.isWebPlayer && string.IsNullOrEmpty(www.error))
                 SaveWWWTextureToCache(www, _orgFName);
         }
     }

@@ -46,9 +46,9 @@ public partial class json  {
 	}
 
 	public virtual string _getKey (int no) {
-		if (no < 0 || no >= length ()) return string.Empty;
+		// Arrays have no keys, so they give empty for every index.
+		if (no < 0 || no >= UnityScript.Lang.Extensions.get_length(keys)) return string.Empty;
 
-		// For arrays the keys array is null, so this throws rather than returning empty.
 		return keys[no];
 	}
 
@@ -91,7 +91,7 @@ public partial class json  {
 		if (type != jsonType._number)
 			return defVal;
 		try {
-			return (int)number_value;
+			return checked((int)number_value);
 		} catch (global::System.Exception) {
 			return defVal;
 		}
@@ -126,7 +126,7 @@ public partial class json  {
 			result += "}";
 			break;
 		case jsonType._number:
-			result = string.Empty + number_value;
+			result = number_value.ToString (System.Globalization.CultureInfo.InvariantCulture);
 			break;
 		}
 		return result.Trim ();

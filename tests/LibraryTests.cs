@@ -20,6 +20,13 @@ public class LibraryTests
 		Assert.Equal("{\"k\":\"say \\\"hi\\\"\\\\ \\n\\tnext \\u0001\",\"ok\":true}", s);
 		Assert.Equal(tricky, json.fromString(s)._get("k").toString());
 		Assert.Equal(-2.5e3, json.fromString("[-2.5e3]")._get(0).number_value);
+
+		var culture = System.Globalization.CultureInfo.CurrentCulture;
+		var comma = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+		comma.NumberFormat.NumberDecimalSeparator = ",";
+		System.Globalization.CultureInfo.CurrentCulture = comma;
+		try { Assert.Equal("{\"px\":-2.5}", json._object()._set("px", -2.5).stringify()); }
+		finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
 	}
 
 	[Theory]

@@ -56,6 +56,45 @@ public class StartTests
 	}
 
 	[Fact]
+	public void J2_TheServerCheckDoesNotHoldUpTheFrames()
+	{
+		var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		silent.Start();
+		using (var v = new Viewer(o => o.Server = "http://127.0.0.1:" + ((System.Net.IPEndPoint)silent.LocalEndpoint).Port + "/3dv/"))
+		{
+			v.Until(() => Scene.Manager != null);
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			v.Frames(5);
+			Assert.True(clock.ElapsedMilliseconds < 3000, clock.ElapsedMilliseconds + " ms");
+			Assert.True(v.Logged("checking server connection"));
+			Assert.False(v.Logged("init done"));
+		}
+		silent.Stop();
+	}
+
+	[Fact]
+	public void J2_J3_AFaceThatFailsOnceIsRetriedAndFailedDownloadsAreNotCached()
+	{
+		string files;
+		using (ContentServer server = Viewer.CopyServer(out files))
+		using (var v = new Viewer(o => o.Server = server.Url))
+		{
+			string face = Path.Combine(files, "p121_c502_f3.png"), kept = face + ".kept";
+			File.Move(face, kept);
+			File.Delete(Path.Combine(files, "p121_c503_f0.png"));
+			v.Until(() => v.Logged("404 Not Found"));
+			File.Move(kept, face);
+			v.Shown("Gate");
+			Assert.Equal(Viewer.Expected(121, 502), v.Faces());
+			var rest = Directory.GetFiles(files, "p121_*").Select(Path.GetFileName).ToArray();
+			v.Until(() => rest.All(f => File.Exists(v.File("images/" + f))));
+			v.Frames(20);
+			Assert.False(File.Exists(v.File("images/p121_c503_f0.png")));
+		}
+		Directory.Delete(Path.GetDirectoryName(files), true);
+	}
+
+	[Fact]
 	public void J3_CachesEveryFaceAndPreviewInTheBackground()
 	{
 		using (var v = new Viewer())

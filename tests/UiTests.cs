@@ -131,6 +131,21 @@ public class UiTests
 	}
 
 	[Fact]
+	public void J13_QuittingWhileThumbnailsLoadStopsTheirDownloadsCleanly()
+	{
+		using (var v = new Viewer())
+		{
+			v.Until(() => Scene.Manager != null && v.Buttons.Buttons != null && v.Buttons.Buttons.Any(b => b));
+			Input.PressKey("escape");
+			v.Until(() => Application.quitRequested);
+			System.Threading.Thread.Sleep(500);
+			v.Frames(5);
+			Assert.Null(v.Buttons.Buttons);
+			Assert.False(v.Logged("Exception"));
+		}
+	}
+
+	[Fact]
 	public void J14_StandaloneTogglesFullscreenAndQuitsFromItsButtons()
 	{
 		using (var v = new Viewer(o => o.Platform = RuntimePlatform.WindowsPlayer))

@@ -29,16 +29,28 @@ public class Viewer : IDisposable
 	{
 		get
 		{
-			if (server == null)
-			{
-				var probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-				server = new ContentServer(port, Path.Combine(Repo, "stubs", "ContentServer", "data"));
-			}
+			if (server == null) server = new ContentServer(FreePort(), Path.Combine(Repo, "stubs", "ContentServer", "data"));
 			return server.Url;
 		}
+	}
+
+	public static int FreePort()
+	{
+		var probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		return port;
+	}
+
+	/// <summary>A content server of the test's own over a fresh copy of the sample data; files is the copy's Files folder.</summary>
+	public static ContentServer CopyServer(out string files)
+	{
+		string src = Path.Combine(Repo, "stubs", "ContentServer", "data"), dir = Path.Combine(Path.GetTempPath(), "cv-data-" + Guid.NewGuid().ToString("N"));
+		files = Path.Combine(dir, "Files");
+		Directory.CreateDirectory(files);
+		foreach (string f in Directory.GetFiles(src, "*", SearchOption.AllDirectories)) System.IO.File.Copy(f, Path.Combine(dir, Path.GetRelativePath(src, f)));
+		return new ContentServer(FreePort(), dir);
 	}
 
 	public Viewer(Action<Options> set = null, string data = null)

@@ -147,7 +147,7 @@ namespace UnityEngine
 		internal static void Reset() { touches = new Touch[0]; mouse = lastMouse = Vector3.zero; mouseDown = mouseUp = false; wheel = 0; keys.Clear(); keysUp.Clear(); gyro = new Gyroscope(); }
 	}
 
-	/// <summary>A download: http(s) through HttpClient, file:// from disk, in the background.</summary>
+	/// <summary>A download: http(s) through HttpClient, file:// from disk, in the background. As in Unity, an HTTP error keeps its body.</summary>
 	public class WWW : IDisposable
 	{
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
@@ -174,8 +174,8 @@ namespace UnityEngine
 				}
 				using (HttpResponseMessage r = client.GetAsync(u).GetAwaiter().GetResult())
 				{
-					if (!r.IsSuccessStatusCode) { err = (int)r.StatusCode + " " + r.ReasonPhrase; return; }
 					data = r.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
+					if (!r.IsSuccessStatusCode) err = (int)r.StatusCode + " " + r.ReasonPhrase;
 				}
 			}
 			catch (Exception e) { err = (e.InnerException ?? e).Message; data = new byte[0]; }
