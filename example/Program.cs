@@ -26,6 +26,7 @@ public static class Program
 				case "--platform": o.Platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), args[++i]); break;
 				case "--vr": o.Vr = true; break;
 				case "--sbs": o.SideBySide = true; break;
+				case "--fullscreen": o.FullScreen = true; break;
 				case "--dpi": o.Dpi = F(args[++i]); break;
 				case "--screen":
 					string[] wh = args[++i].Split('x');

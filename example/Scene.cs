@@ -16,6 +16,7 @@ public class Options
 	public bool SideBySide;
 	public int Width = 1280, Height = 720;
 	public float Dpi = 160;
+	public bool FullScreen;
 }
 
 public static class Scene
@@ -31,7 +32,7 @@ public static class Scene
 		Application.platform = o.Platform;
 		Application.persistentDataPath = System.IO.Path.GetFullPath(o.Data);
 		System.IO.Directory.CreateDirectory(Application.persistentDataPath);
-		Screen.width = o.Width; Screen.height = o.Height; Screen.dpi = o.Dpi;
+		Screen.width = o.Width; Screen.height = o.Height; Screen.dpi = o.Dpi; Screen.fullScreen = o.FullScreen;
 		AndroidJavaObject.launchData = o.Uri;
 		Engine.RegisterScene("cubev_scene", () => BuildViewer(o));
 		GameObject starter = new GameObject("Starter");
@@ -107,10 +108,13 @@ public static class Scene
 		bool standalone = o.Platform == RuntimePlatform.WindowsPlayer || o.Platform == RuntimePlatform.OSXPlayer || o.Platform == RuntimePlatform.LinuxPlayer;
 
 		GameObject pivot = Make("CubeCenter", null);
+		// The camera stands at the cube's centre and looks at this target, which orbits in front of it
+		// (a negative distance): the camera's pose is the orbit's rotation, as MouseOrbit.ToggleGyro takes it.
 		GameObject orbiter = Make("CameraTarget", null);
+		orbiter.transform.rotation = Quaternion.Euler(0, 180, 0);
 		MouseOrbit orbit = Add<MouseOrbit>(orbiter);
 		orbit.target = pivot.transform;
-		orbit.distance = 1;
+		orbit.distance = -1;
 
 		GameObject cam = Make("Main Camera", null);
 		cam.tag = "MainCamera";

@@ -137,6 +137,12 @@ public class AnaglyphizerJ : MonoBehaviour {
 
     }
 
+    public virtual void OnDestroy()
+    {
+        if (leftEyeRT != null) (leftEyeRT as RenderTexture).Release();
+        if (rightEyeRT != null) (rightEyeRT as RenderTexture).Release();
+    }
+
     /// <summary>
     /// Runs every LateUpdate so projection changes from S3DV key tweaks or camera edits take effect
     /// the next frame; eye positions are not recomputed here.
@@ -205,7 +211,7 @@ public class AnaglyphizerJ : MonoBehaviour {
     }
 
     /// <summary>
-    /// In mono this writes nothing to destination, so it relies on the camera's own output.
+    /// In mono the camera's own image is copied to destination unchanged.
     /// </summary>
     public virtual void OnRenderImage(RenderTexture source, RenderTexture destination) {
         if (anaglyph_active)
@@ -235,6 +241,7 @@ public class AnaglyphizerJ : MonoBehaviour {
 
             GL.PopMatrix();
         }
+        else Graphics.Blit(source, destination);
     }
 
     private void  DrawQuad (){
@@ -381,11 +388,13 @@ public class AnaglyphizerJ : MonoBehaviour {
                 sceneItems[ii] = GameObject.Instantiate(from_obj) as GameObject;
                 sceneItems[ii].transform.localScale = new Vector3(scale, scale, scale);
                 // Assumes from_obj's renderer has at least six materials.
+                Material[] mats = sceneItems[ii].GetComponent<Renderer>().materials;
                 for (int jj = 0; jj < 6; ++jj)
                 {
-                    sceneItems[ii].GetComponent<Renderer>().materials[jj] = GameObject.Instantiate(from_obj.GetComponent<Renderer>().materials[jj]) as Material;
-                    sceneItems[ii].GetComponent<Renderer>().materials[jj].SetFloat("_Cutoff", cutoff);
+                    mats[jj] = GameObject.Instantiate(from_obj.GetComponent<Renderer>().materials[jj]) as Material;
+                    mats[jj].SetFloat("_Cutoff", cutoff);
                 }
+                sceneItems[ii].GetComponent<Renderer>().materials = mats;
                 // New copies take the current stereo state.
                 sceneItems[ii].SetActive(anaglyph_active);
             }

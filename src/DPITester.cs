@@ -39,7 +39,7 @@ public class DPITester{
 	}
 
 	public static float GetMultiplierCM () {
-		return GetDPI()<=0?10:GetDPI()/254.0f;
+		return GetDPI()<=0?10:GetDPI()/2.54f;
 	}
 
 	public static float DPIScale (float val) {

@@ -70,8 +70,9 @@ public class MouseOrbit : MonoBehaviour
 				gyroNorthOffset = (Quaternion.Euler (90, 0, 0)*ConvertRotation (Input.gyro.attitude)).eulerAngles.y;
 			} else {
 				// Seeds drag angles from the camera's current pose so leaving gyro mode does not
-				// snap the view.
+				// snap the view; the pitch is read as -180..180, so looking up gives a negative y.
 				y = Camera.main.transform.rotation.eulerAngles.x;
+				if (y > 180) y -= 360;
 				x = Camera.main.transform.rotation.eulerAngles.y;
 				z = 0;
 			}

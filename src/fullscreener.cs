@@ -16,7 +16,7 @@ public class fullscreener : MonoBehaviour
         wind_y = Screen.height;
         full_x = Screen.currentResolution.width;
         full_y = Screen.currentResolution.height;
-        fullscr = false;
+        fullscr = Screen.fullScreen;
     }
 
     /// <summary>

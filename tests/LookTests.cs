@@ -30,8 +30,8 @@ public class LookTests
 			v.Drag(600, 300, 728, 372);
 			Input.ReleaseTouches();
 			v.Frames(40);
-			// The orbit turns by the drag's share of the screen times the speed; the camera looks back at it.
-			Near(Quaternion.LookRotation(-(Quaternion.Euler(0.1f * 120 * mult, -0.1f * 250 * mult, 0) * Vector3.forward)), cam.rotation);
+			// The orbit turns by the drag's share of the screen times the speed; the camera looks at it.
+			Near(Quaternion.Euler(0.1f * 120 * mult, 180 - 0.1f * 250 * mult, 0), cam.rotation);
 
 			Input.SetTouches(new Vector2(500, 360), new Vector2(780, 360));
 			v.Frames(2);
@@ -53,6 +53,17 @@ public class LookTests
 			Input.gyro.attitude = turned;
 			v.Frames(60);
 			Near(Quaternion.Euler(90, yaw - MouseOrbit.gyroNorthOffset, 0) * new Quaternion(turned.x, turned.y, -turned.z, -turned.w), cam.rotation);
+
+			// The device tilted up a little: leaving gyro mode keeps the view.
+			Input.gyro.attitude = Quaternion.Euler(10, 0, 0) * Upright;
+			v.Frames(60);
+			Quaternion tilted = cam.rotation;
+			Assert.InRange(cam.eulerAngles.x, 340, 359);
+			ShowMenu(v);
+			v.Tap(v.Buttons.gyroButton);
+			Assert.False(MouseOrbit.useGyroOnly);
+			v.Frames(60);
+			Near(tilted, cam.rotation);
 		}
 	}
 

@@ -163,6 +163,12 @@ public class UiTests
 			v.Tap(Screen.width - 22, Screen.height - 22);
 			Assert.True(Application.quitRequested);
 		}
+		using (var v = new Viewer(o => { o.Platform = RuntimePlatform.WindowsPlayer; o.FullScreen = true; o.Width = 1920; o.Height = 1080; }))
+		{
+			v.Shown("Gate");
+			Assert.True(Screen.fullScreen);
+			Assert.Equal(1920, Screen.width);
+		}
 		using (var v = new Viewer())
 		{
 			v.Until(() => Scene.Manager != null);

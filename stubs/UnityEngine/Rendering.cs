@@ -151,7 +151,11 @@ namespace UnityEngine
 	{
 		public static RenderTexture active;
 		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+		public void Release() { }
 	}
+
+	/// <summary>Nothing is drawn, so a blit copies nothing.</summary>
+	public static class Graphics { public static void Blit(Texture source, RenderTexture dest) { } }
 
 	/// <summary>The camera: its frames are the picture the host names in WebCamTexture.frame (blank when none).</summary>
 	public class WebCamTexture : Texture
