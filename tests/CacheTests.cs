@@ -18,10 +18,7 @@ public class CacheTests
 			cached = dir;
 		}
 		string copy = Path.Combine(Path.GetTempPath(), "cv-test-" + System.Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(Path.Combine(copy, "images"));
-		Directory.CreateDirectory(Path.Combine(copy, "projects"));
-		foreach (string f in Directory.GetFiles(cached, "*", SearchOption.AllDirectories))
-			File.Copy(f, Path.Combine(copy, Path.GetRelativePath(cached, f)));
+		Viewer.CopyTree(cached, copy);
 		return copy;
 	}
 

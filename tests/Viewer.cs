@@ -34,7 +34,7 @@ public class Viewer : IDisposable
 		}
 	}
 
-	public static int FreePort()
+	static int FreePort()
 	{
 		var probe = new TcpListener(IPAddress.Loopback, 0);
 		probe.Start();
@@ -48,9 +48,19 @@ public class Viewer : IDisposable
 	{
 		string src = Path.Combine(Repo, "stubs", "ContentServer", "data"), dir = Path.Combine(Path.GetTempPath(), "cv-data-" + Guid.NewGuid().ToString("N"));
 		files = Path.Combine(dir, "Files");
-		Directory.CreateDirectory(files);
-		foreach (string f in Directory.GetFiles(src, "*", SearchOption.AllDirectories)) System.IO.File.Copy(f, Path.Combine(dir, Path.GetRelativePath(src, f)));
+		CopyTree(src, dir);
 		return new ContentServer(FreePort(), dir);
+	}
+
+	/// <summary>Copies every file under one folder to the same place under another.</summary>
+	public static void CopyTree(string from, string to)
+	{
+		foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+		{
+			string target = Path.Combine(to, Path.GetRelativePath(from, f));
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			System.IO.File.Copy(f, target);
+		}
 	}
 
 	public Viewer(Action<Options> set = null, string data = null)
