@@ -35,7 +35,7 @@ public class CacheTests
 	}
 
 	[Fact]
-	public void J7_OfflineListOpensACachedProject()
+	public void OfflineListOpensACachedProject()
 	{
 		using (var v = new Viewer(o => o.Server = NoServer, CachedBoth()))
 		{
@@ -52,7 +52,7 @@ public class CacheTests
 	}
 
 	[Fact]
-	public void J7_ListDragScrollsWithinItsBounds()
+	public void ListDragScrollsWithinItsBounds()
 	{
 		using (var v = new Viewer(o => { o.Server = NoServer; o.Height = 60; }, CachedBoth()))
 		{
@@ -69,7 +69,7 @@ public class CacheTests
 	}
 
 	[Fact]
-	public void J8_TrashDeletesTheSelectedProjectAndItsImagesOnly()
+	public void TrashDeletesTheSelectedProjectAndItsImagesOnly()
 	{
 		using (var v = new Viewer(o => o.Server = NoServer, CachedBoth()))
 		{

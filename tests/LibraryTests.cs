@@ -5,7 +5,7 @@ using Xunit;
 public class LibraryTests
 {
 	[Fact]
-	public void J17_ParsesReadsBackAndStringifies()
+	public void ParsesReadsBackAndStringifies()
 	{
 		json j = json.fromString("{\"null\":null, \"foo\": \"bar\", \"baz\" : [ 17, 18, 19, { \"fish\" : \"soup\" } ]}");
 		Assert.True(j._get("null").isNull());
@@ -36,13 +36,13 @@ public class LibraryTests
 	[InlineData("\"open")]
 	[InlineData("{\"a\":1} x")]
 	[InlineData("nul")]
-	public void J17_MalformedDocumentThrows(string text)
+	public void MalformedDocumentThrows(string text)
 	{
 		Assert.ThrowsAny<Exception>(() => json.fromString(text));
 	}
 
 	[Fact]
-	public void J16_ReadsTheClipboard()
+	public void ReadsTheClipboard()
 	{
 		GUIUtility.clipboard = "copied text";
 		Assert.Equal("copied text", ClipboardHelper.GetClipBoardString());

@@ -20,7 +20,7 @@ public class LookTests
 	}
 
 	[Fact]
-	public void J10_DragTurnsPinchAndWheelZoomGyroLooks()
+	public void DragTurnsPinchAndWheelZoomGyroLooks()
 	{
 		using (var v = new Viewer())
 		{
@@ -70,7 +70,7 @@ public class LookTests
 	static Camera Eye(string name) { Transform c = Camera.main.transform; return Enumerable.Range(0, c.childCount).Select(c.GetChild).Single(t => t.name == name).GetComponent<Camera>(); }
 
 	[Fact]
-	public void J11_StereoToggleBuildsShiftedEyesAndTheSideBySideLayout()
+	public void StereoToggleBuildsShiftedEyesAndTheSideBySideLayout()
 	{
 		using (var v = new Viewer(o => o.SideBySide = true))
 		{
@@ -110,7 +110,7 @@ public class LookTests
 	}
 
 	[Fact]
-	public void J11_StaringAtAPinInStereoOpensItsCube()
+	public void StaringAtAPinInStereoOpensItsCube()
 	{
 		using (var v = new Viewer())
 		{
@@ -130,7 +130,7 @@ public class LookTests
 	}
 
 	[Fact]
-	public void J12_CardboardToggleGazeAndTapOpenLinkedCubes()
+	public void CardboardToggleGazeAndTapOpenLinkedCubes()
 	{
 		using (var v = new Viewer(o => o.Vr = true))
 		{

@@ -35,7 +35,7 @@ public class ScanTests
 	}
 
 	[Fact]
-	public void J9_ScannedCodeOpensItsProject()
+	public void ScannedCodeOpensItsProject()
 	{
 		using (var v = new Viewer())
 		{
@@ -54,7 +54,7 @@ public class ScanTests
 	}
 
 	[Fact]
-	public void J9_CodeWithoutRequestKeepsScanningAndEscapeReturns()
+	public void CodeWithoutRequestKeepsScanningAndEscapeReturns()
 	{
 		using (var v = new Viewer())
 		{

@@ -6,7 +6,7 @@ using Xunit;
 public class StartTests
 {
 	[Fact]
-	public void J1_J2_StarterLoadsTheViewerWhichOpensTheDefaultProject()
+	public void StarterLoadsTheViewerWhichOpensTheDefaultProject()
 	{
 		using (var v = new Viewer())
 		{
@@ -27,7 +27,7 @@ public class StartTests
 	}
 
 	[Fact]
-	public void J2_LaunchUriOpensItsProjectWithFilesFromTheAlternativeServer()
+	public void LaunchUriOpensItsProjectWithFilesFromTheAlternativeServer()
 	{
 		string afs = "file://" + Path.Combine(Viewer.Repo, "stubs", "ContentServer", "data") + "/";
 		using (var v = new Viewer(o => { o.Uri = "cubeviewer://open?erid=122&afs=" + afs; }))
@@ -42,7 +42,7 @@ public class StartTests
 	}
 
 	[Fact]
-	public void J2_UnknownProjectLogsTheServersErrorAndShowsNothing()
+	public void UnknownProjectLogsTheServersErrorAndShowsNothing()
 	{
 		using (var v = new Viewer(o => o.Uri = "cubeviewer://open?rid=999"))
 		{
@@ -56,7 +56,7 @@ public class StartTests
 	}
 
 	[Fact]
-	public void J2_TheServerCheckDoesNotHoldUpTheFrames()
+	public void TheServerCheckDoesNotHoldUpTheFrames()
 	{
 		var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
 		silent.Start();
@@ -73,7 +73,7 @@ public class StartTests
 	}
 
 	[Fact]
-	public void J2_J3_AFaceThatFailsOnceIsRetriedAndFailedDownloadsAreNotCached()
+	public void AFaceThatFailsOnceIsRetriedAndFailedDownloadsAreNotCached()
 	{
 		string files;
 		using (ContentServer server = Viewer.CopyServer(out files))
@@ -95,7 +95,7 @@ public class StartTests
 	}
 
 	[Fact]
-	public void J3_CachesEveryFaceAndPreviewInTheBackground()
+	public void CachesEveryFaceAndPreviewInTheBackground()
 	{
 		using (var v = new Viewer())
 		{

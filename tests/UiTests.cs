@@ -5,7 +5,7 @@ using Xunit;
 public class UiTests
 {
 	[Fact]
-	public void J4_MenuTogglesAndAThumbnailOpensItsCube()
+	public void MenuTogglesAndAThumbnailOpensItsCube()
 	{
 		using (var v = new Viewer())
 		{
@@ -30,7 +30,7 @@ public class UiTests
 	}
 
 	[Fact]
-	public void J4_StripDragsAndSpringsBackWithinItsBounds()
+	public void StripDragsAndSpringsBackWithinItsBounds()
 	{
 		using (var v = new Viewer(o => o.Width = 300))
 		{
@@ -49,7 +49,7 @@ public class UiTests
 	}
 
 	[Fact]
-	public void J5_TappingALinkPinOpensTheLinkedCube()
+	public void TappingALinkPinOpensTheLinkedCube()
 	{
 		using (var v = new Viewer())
 		{
@@ -63,7 +63,7 @@ public class UiTests
 	}
 
 	[Fact]
-	public void J5_WithoutAPinPrefabTheLinkButtonsOpenTheLinkedCube()
+	public void WithoutAPinPrefabTheLinkButtonsOpenTheLinkedCube()
 	{
 		using (var v = new Viewer())
 		{
@@ -80,7 +80,7 @@ public class UiTests
 	}
 
 	[Fact]
-	public void J6_LogoTapOpensTheProjectUrl()
+	public void LogoTapOpensTheProjectUrl()
 	{
 		using (var v = new Viewer())
 		{
@@ -104,7 +104,7 @@ public class UiTests
 	}
 
 	[Fact]
-	public void J13_EscapeStepsBackThenFadesOutAndQuits()
+	public void EscapeStepsBackThenFadesOutAndQuits()
 	{
 		using (var v = new Viewer())
 		{
@@ -131,7 +131,7 @@ public class UiTests
 	}
 
 	[Fact]
-	public void J13_QuittingWhileThumbnailsLoadStopsTheirDownloadsCleanly()
+	public void QuittingWhileThumbnailsLoadStopsTheirDownloadsCleanly()
 	{
 		using (var v = new Viewer())
 		{
@@ -146,7 +146,7 @@ public class UiTests
 	}
 
 	[Fact]
-	public void J14_StandaloneTogglesFullscreenAndQuitsFromItsButtons()
+	public void StandaloneTogglesFullscreenAndQuitsFromItsButtons()
 	{
 		using (var v = new Viewer(o => o.Platform = RuntimePlatform.WindowsPlayer))
 		{
@@ -177,7 +177,7 @@ public class UiTests
 	}
 
 	[Fact]
-	public void J15_SizesFollowTheDpiAndARotationRelaysTheLayout()
+	public void SizesFollowTheDpiAndARotationRelaysTheLayout()
 	{
 		float[] Sizes(Viewer v)
 		{
