@@ -10,7 +10,7 @@ public class JSONParse
 	private string s;
 	private int pos;
 
-	public static json ae (string text) {
+	public static json parse (string text) {
 		JSONParse p = new JSONParse();
 		p.s = text;
 		json result = p.value();

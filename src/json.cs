@@ -29,7 +29,7 @@ public partial class json  {
 
 	public static json fromString (string s) {
 		s = s.Trim ();
-		return JSONParse.ae (s);
+		return JSONParse.parse (s);
 	}
 
 	public virtual bool hasKey (string k) {
