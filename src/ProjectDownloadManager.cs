@@ -105,7 +105,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 		if (mode==cubeViewerMode.cvm_view) {
 			if (display_container) display_container.SetActive(true);
 			if (QRReader) {
-				((CameraImageAccess)QRReader.GetComponent(typeof(CameraImageAccess))).Suicide();
+				QRReader.GetComponent<CameraImageAccess>().Suicide();
 				Destroy (QRReader);
 				QRReader = null;
 				Resources.UnloadUnusedAssets();
@@ -122,7 +122,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 			yield return StartCoroutine(DoFade(0.0f));
 			if (display_container) display_container.SetActive(false);
 			if (QRReader) {
-				((CameraImageAccess)QRReader.GetComponent(typeof(CameraImageAccess))).Suicide();
+				QRReader.GetComponent<CameraImageAccess>().Suicide();
 				Destroy (QRReader);
 				QRReader = null;
 				Resources.UnloadUnusedAssets();
@@ -135,7 +135,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 			StartCoroutine(DeselectCacheList());
 		} else if ( mode==cubeViewerMode.cvm_cacheList ) {
 			if (QRReader) {
-				((CameraImageAccess)QRReader.GetComponent(typeof(CameraImageAccess))).Suicide();
+				QRReader.GetComponent<CameraImageAccess>().Suicide();
 				Destroy (QRReader);
 				QRReader = null;
 				Resources.UnloadUnusedAssets();
@@ -797,7 +797,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 		int xx=0;
 		
 		_linkColor = Color.Lerp(linkColor1,linkColor2,linkLerp) * dim_val;
-		if (ProgressObj) ((screenspace)ProgressObj.GetComponent(typeof(screenspace))).ColLerp = linkLerp;
+		if (ProgressObj) ProgressObj.GetComponent<screenspace>().ColLerp = linkLerp;
 		if (orientationChecker.orientationUpdate()) {
 				
 			if (AnaglyphizerJ._instance && AnaglyphizerJ._instance.anaglyph_active && AnaglyphizerJ._instance.stereoMode!=EStereoMode.smAnaglyph) {
@@ -824,8 +824,8 @@ public class ProjectDownloadManager : MonoBehaviour {
 			
 			for (xx=0;xx<resLinks.Length;xx++)
 				if (resLinks[xx]!=null && resLinks[xx].dispObject) {
-					if (resLinks[xx].dispObject.GetComponent(typeof(pin3d_script))) ((pin3d_script)resLinks[xx].dispObject.GetComponent(typeof(pin3d_script))).SetColor(_linkColor); else
-						((pin_script)resLinks[xx].dispObject.GetComponent(typeof(pin_script))).SetColor(_linkColor);
+					if (resLinks[xx].dispObject.GetComponent<pin3d_script>()) resLinks[xx].dispObject.GetComponent<pin3d_script>().SetColor(_linkColor); else
+						resLinks[xx].dispObject.GetComponent<pin_script>().SetColor(_linkColor);
 				}
 		
 		}
@@ -837,8 +837,8 @@ public class ProjectDownloadManager : MonoBehaviour {
 			else if (_viewMode==cubeViewerMode.cvm_scan || _viewMode == cubeViewerMode.cvm_cacheList) {
 				StartCoroutine(ChangeModeTo(cubeViewerMode.cvm_view));
 				_ESC_Pressed = true;
-			} else if (_viewMode==cubeViewerMode.cvm_view && buttonsManager && !((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).Hidden) {
-				((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).Hidden = true;
+			} else if (_viewMode==cubeViewerMode.cvm_view && buttonsManager && !buttonsManager.GetComponent<cubeButtons>().Hidden) {
+				buttonsManager.GetComponent<cubeButtons>().Hidden = true;
 				_ESC_Pressed = true;
 			}
 			else {
@@ -848,8 +848,8 @@ public class ProjectDownloadManager : MonoBehaviour {
 					quiting = true;
 					DisableAllLinks();
 					if (buttonsManager) {
-						((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).Hidden = true;
-						((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).Clear(0);
+						buttonsManager.GetComponent<cubeButtons>().Hidden = true;
+						buttonsManager.GetComponent<cubeButtons>().Clear(0);
 					}
 					if (QRReader) {
 						Destroy(QRReader);
@@ -864,7 +864,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 				
 			}
 			else if (_viewMode==cubeViewerMode.cvm_view && buttonsManager) {
-				((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).Hidden = !((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).Hidden;
+				buttonsManager.GetComponent<cubeButtons>().Hidden = !buttonsManager.GetComponent<cubeButtons>().Hidden;
 				_MENU_Pressed = true;
 			}
 		} else _MENU_Pressed = false;
@@ -872,7 +872,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 		if (_viewMode==cubeViewerMode.cvm_scan) {
 			if (ReStart()) {
 				StartCoroutine(ChangeModeTo(cubeViewerMode.cvm_view));
-				((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).Hidden = true;
+				buttonsManager.GetComponent<cubeButtons>().Hidden = true;
 			}
 		}
 	
@@ -964,14 +964,14 @@ public class ProjectDownloadManager : MonoBehaviour {
 		
 				while (_maxSize > resizeTo) {	
 			  		_mipLevel ++;
-			  		_maxSize = (int)(((float)_maxSize) * 0.5f); 
+			  		_maxSize = (int)(_maxSize * 0.5f); 
 				}
 			
 			_mipLevel = Mathf.Min (_mipLevel, www.texture.mipmapCount);
 			
 			if (_mipLevel > 0) {
-				float _sx = www.texture.width / Mathf.Pow (2.0f, (float)_mipLevel);
-				float _sy = www.texture.height / Mathf.Pow (2.0f, (float)_mipLevel);
+				float _sx = www.texture.width / Mathf.Pow (2.0f, _mipLevel);
+				float _sy = www.texture.height / Mathf.Pow (2.0f, _mipLevel);
 				
 				var temp = new Texture2D (Mathf.FloorToInt (_sx), Mathf.FloorToInt (_sy));
 				temp.SetPixels (www.texture.GetPixels (_mipLevel));
@@ -1019,7 +1019,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 				Vector2 _tmpText = new Vector2(_w - 2.0f * cacheListItemMargin,cacheListItemHeight);
 				Vector2 _tmpIco = new Vector2(cacheListItemHeight - cacheListItemMargin,cacheListItemHeight*0.5f);
 				float _iSiz = cacheListItemHeight - 2.0f * cacheListItemMargin;
-				((pin_script)_cacheList[xx].listItemObj.GetComponent(typeof(pin_script)))._init(_tmpPos,_cacheList[xx].project_name,true,new Vector2(_iSiz,_iSiz),ELayout.Horizontal, _tmpText,_tmpIco);
+				_cacheList[xx].listItemObj.GetComponent<pin_script>()._init(_tmpPos,_cacheList[xx].project_name,true,new Vector2(_iSiz,_iSiz),ELayout.Horizontal, _tmpText,_tmpIco);
 				xp++;
 			}
 		}
@@ -1105,7 +1105,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 						Vector2 _tmpText = new Vector2(_w - 2 * cacheListItemMargin,cacheListItemHeight);
 						Vector2 _tmpIco = new Vector2(cacheListItemHeight-cacheListItemMargin,cacheListItemHeight*0.5f);
 						float _iSiz = cacheListItemHeight - 2.0f * cacheListItemMargin;
-						((pin_script)_clItem.GetComponent(typeof(pin_script)))._init(_tmpPos,_obj._get("name").toString(),true,new Vector2(_iSiz,_iSiz),ELayout.Horizontal, _tmpText,_tmpIco);
+						_clItem.GetComponent<pin_script>()._init(_tmpPos,_obj._get("name").toString(),true,new Vector2(_iSiz,_iSiz),ELayout.Horizontal, _tmpText,_tmpIco);
 						
 						_cacheList[xx] = new cacheListItem();
 						_cacheList[xx].ID = _idVal;
@@ -1116,7 +1116,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 						
 						xx ++;
 						
-						StartCoroutine(LoadTextureIntoGUIImage(((pin_script)_clItem.GetComponent(typeof(pin_script))).image,"file:///" + Application.persistentDataPath + "/images/" + _obj._get("preview").toString(), 0));
+						StartCoroutine(LoadTextureIntoGUIImage(_clItem.GetComponent<pin_script>().image,"file:///" + Application.persistentDataPath + "/images/" + _obj._get("preview").toString(), 0));
 						
 					}
 				}
@@ -1204,7 +1204,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 		int xx = 0;
 		if (_viewMode==cubeViewerMode.cvm_cacheList && _cacheList != null)
 		{
-			if (_cacheListSelections > 0 && ((GUIElement)_trashButton.GetComponent<GUITexture>()).HitTest(lastRecordedTouch)) {
+			if (_cacheListSelections > 0 && _trashButton.GetComponent<GUITexture>().HitTest(lastRecordedTouch)) {
 				RunTrasher();
 				_trashButton.SetActive(false);
 				_cacheListSelections = 0;
@@ -1238,7 +1238,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 		///Processing of 2D AND 3D objects
 	
 		if (!string.IsNullOrEmpty(logoURL) && logoObject.activeSelf) 
-			if (((GUIElement)logoObject.GetComponent<GUITexture>()).HitTest(lastRecordedTouch)) {
+			if (logoObject.GetComponent<GUITexture>().HitTest(lastRecordedTouch)) {
 				if (Application.isWebPlayer) {
 					string _jsURL = logoURL.Replace("\\","\\\\").Replace("'","\\'").Replace("\n","").Replace("\r","");
 					Application.ExternalEval("window.open('"+_jsURL+"','_blank')");
@@ -1248,17 +1248,17 @@ public class ProjectDownloadManager : MonoBehaviour {
 		int _clicked = -1;
 		
 		if (buttonsManager) {
-			_clicked = ((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).checkClick(lastRecordedTouch);
+			_clicked = buttonsManager.GetComponent<cubeButtons>().checkClick(lastRecordedTouch);
 			if (_clicked >= 0) {
 				StartCoroutine(ChangeModeTo(cubeViewerMode.cvm_view));
 				ApplyCube(_clicked);
 			} else {
 				_clicked *= -1;
 				if (_clicked == 3) {
-					((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).Hidden = true;
+					buttonsManager.GetComponent<cubeButtons>().Hidden = true;
 					StartCoroutine(ChangeModeTo(cubeViewerMode.cvm_scan));
 				} else if (_clicked == 4) {
-					((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).Hidden = true;
+					buttonsManager.GetComponent<cubeButtons>().Hidden = true;
 					StartCoroutine(ChangeModeTo(cubeViewerMode.cvm_cacheList));
 					InitializeCacheList(true);
 				} else if (_clicked == 5) {
@@ -1267,12 +1267,12 @@ public class ProjectDownloadManager : MonoBehaviour {
 					} else {
 						MouseOrbit.ToggleGyro();
 					}
-					((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).Hidden = true;
+					buttonsManager.GetComponent<cubeButtons>().Hidden = true;
 				}
 				  else if (_clicked == 7) {
 					if (GvrViewer.HasInstance ()) {
 						GvrViewer.Instance.VRModeEnabled = !GvrViewer.Instance.VRModeEnabled;
-						((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).Hidden = true;
+						buttonsManager.GetComponent<cubeButtons>().Hidden = true;
 						if (Camera.main.gameObject.GetComponent<GvrHead>()) Camera.main.gameObject.GetComponent<GvrHead>().trackRotation = GvrViewer.Instance.VRModeEnabled;
 						if (stereo_cursor)
 						if (GvrViewer.Instance.VRModeEnabled)
@@ -1281,7 +1281,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 							stereo_cursor.SetProgress(0);
 					} else if (AnaglyphizerJ._instance) {
 						AnaglyphizerJ._instance.ToggleStereo();
-						((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).Hidden = true;
+						buttonsManager.GetComponent<cubeButtons>().Hidden = true;
 						if (AnaglyphizerJ._instance.stereoMode!=EStereoMode.smAnaglyph) {
 							if (logoObject) {
 								if (AnaglyphizerJ._instance.anaglyph_active) {
@@ -1318,8 +1318,8 @@ public class ProjectDownloadManager : MonoBehaviour {
 						quiting = true;
 						DisableAllLinks();
 						if (buttonsManager) {
-							((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).Hidden = true;
-							((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).Clear(0);
+							buttonsManager.GetComponent<cubeButtons>().Hidden = true;
+							buttonsManager.GetComponent<cubeButtons>().Clear(0);
 						}
 						if (QRReader) {
 							Destroy(QRReader);
@@ -1344,10 +1344,10 @@ public class ProjectDownloadManager : MonoBehaviour {
 							( 
 								( 
 									_anyRayHit 
-									&& (Object) (_tmpRayHit.collider.GetComponent(typeof(pin3d_script)))!=null 
-									&& (Object) resLinks[xx].dispObject == (Object) _tmpRayHit.collider.gameObject ) 
-							|| ((Object)resLinks[xx].dispObject.GetComponent(typeof(pin_script))!=null && ((pin_script)resLinks[xx].dispObject.GetComponent(typeof(pin_script))).checkClick(lastRecordedTouch)) 
-							|| ((Object)resLinks[xx].dispObject.GetComponent(typeof(pin3d_script))!=null && ((pin3d_script)resLinks[xx].dispObject.GetComponent(typeof(pin3d_script))).checkClick())
+									&& _tmpRayHit.collider.GetComponent<pin3d_script>()!=null 
+									&& resLinks[xx].dispObject == _tmpRayHit.collider.gameObject ) 
+							|| (resLinks[xx].dispObject.GetComponent<pin_script>()!=null && resLinks[xx].dispObject.GetComponent<pin_script>().checkClick(lastRecordedTouch)) 
+							|| (resLinks[xx].dispObject.GetComponent<pin3d_script>()!=null && resLinks[xx].dispObject.GetComponent<pin3d_script>().checkClick())
 						)) {
 						StartCoroutine(ChangeModeTo(cubeViewerMode.cvm_view));
 						ApplyCube(resLinks[xx].to);
@@ -1365,13 +1365,13 @@ public class ProjectDownloadManager : MonoBehaviour {
 				if ((AnaglyphizerJ._instance && AnaglyphizerJ._instance.anaglyph_active) || (GvrViewer.HasInstance() && GvrViewer.Instance.VRModeEnabled)) {
 					for (xx=0;xx<resLinks.Length;xx++)
 						if (resLinks[xx]!=null && resLinks[xx].dispObject && resLinks[xx].dispObject.activeSelf)
-							if (((Object)resLinks[xx].dispObject.GetComponent(typeof(pin_script))!=null && ((pin_script)resLinks[xx].dispObject.GetComponent(typeof(pin_script))).checkClick(_center))
-								|| ((Object)resLinks[xx].dispObject.GetComponent(typeof(pin3d_script))!=null && ((pin3d_script)resLinks[xx].dispObject.GetComponent(typeof(pin3d_script))).checkOver())) {
+							if ((resLinks[xx].dispObject.GetComponent<pin_script>()!=null && resLinks[xx].dispObject.GetComponent<pin_script>().checkClick(_center))
+								|| (resLinks[xx].dispObject.GetComponent<pin3d_script>()!=null && resLinks[xx].dispObject.GetComponent<pin3d_script>().checkOver())) {
 								_looking = true;
 								break;
 							}
 				}
-				screenspace _stare = (screenspace)stare_marker.GetComponent(typeof(screenspace));
+				screenspace _stare = stare_marker.GetComponent<screenspace>();
 				if (_looking) {
 					if (xx != looking_at_link) {
 						looking_at_link = xx;
@@ -1401,7 +1401,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 			if (touch_marker) {
 				bool _held = Time.realtimeSinceStartup - touchStartTime > TouchHoldSecs;
 				bool _still = (clickStartPos - lastRecordedTouch).magnitude < touchClickTolerance;
-				screenspace _touch = (screenspace)touch_marker.GetComponent(typeof(screenspace));
+				screenspace _touch = touch_marker.GetComponent<screenspace>();
 				if (touchLanded && !_held && _still) {
 					float _touchProgress = Mathf.Clamp01((Time.realtimeSinceStartup - touchStartTime) / TouchHoldSecs * 1.2f - 0.2f);
 					_touch.ColLerp = _touchProgress;
@@ -1444,20 +1444,20 @@ public class ProjectDownloadManager : MonoBehaviour {
 		if (GvrViewer.HasInstance() && wasGVREnabled != GvrViewer.Instance.VRModeEnabled) {
 			wasGVREnabled = GvrViewer.Instance.VRModeEnabled;
 			if (Camera.main.gameObject.GetComponent<GvrHead>()) Camera.main.gameObject.GetComponent<GvrHead>().trackRotation = wasGVREnabled;
-			((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).Hidden = true;
-			((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).SetButtonState(EButtID.ebi_gyro, wasGVREnabled ? 1 : 0);
-			((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).SetButtonState(EButtID.ebi_vr, wasGVREnabled ? 1 : 0);
+			buttonsManager.GetComponent<cubeButtons>().Hidden = true;
+			buttonsManager.GetComponent<cubeButtons>().SetButtonState(EButtID.ebi_gyro, wasGVREnabled ? 1 : 0);
+			buttonsManager.GetComponent<cubeButtons>().SetButtonState(EButtID.ebi_vr, wasGVREnabled ? 1 : 0);
 			if (vrCursor) vrCursor.SetActive(wasGVREnabled);
 		}
 		
-		cacheListUnderFinger = _viewMode == cubeViewerMode.cvm_cacheList && ((GUIElement)clBKG).HitTest(lastRecordedTouch);
+		cacheListUnderFinger = _viewMode == cubeViewerMode.cvm_cacheList && clBKG.HitTest(lastRecordedTouch);
 	}
 	
 	public void OnGUI() {
 		if (quiting) return;
 		if (gui_skin) GUI.skin = gui_skin;
 		float _progress = download_progress / 6f;
-		if (ProgressObj) ((screenspace)ProgressObj.GetComponent(typeof(screenspace))).SetProgress(_progress);
+		if (ProgressObj) ProgressObj.GetComponent<screenspace>().SetProgress(_progress);
 		else if (download_progress > 0) {
 			int _barWidth = (int)((Screen.width - 20) * _progress);
 			GUI.DrawTextureWithTexCoords(new Rect(10, Screen.height - 20, _barWidth, 10), progressBarTexture, new Rect(0, 0, 1, 1));
@@ -1481,13 +1481,13 @@ public class ProjectDownloadManager : MonoBehaviour {
 	bool hadNoneQR;
 	
 	public bool ReStart() {
-		if (QRReader!=null && ((CameraImageAccess)QRReader.GetComponent(typeof(CameraImageAccess)))!=null) {
-			if (((CameraImageAccess)QRReader.GetComponent(typeof(CameraImageAccess))).HasSomething()) {
+		if (QRReader!=null && QRReader.GetComponent<CameraImageAccess>()!=null) {
+			if (QRReader.GetComponent<CameraImageAccess>().HasSomething()) {
 				if (gameObject.GetComponent<AudioSource>() && ScanSound)
 					gameObject.GetComponent<AudioSource>().PlayOneShot(ScanSound);
 				if (hadNoneQR) {
 					
-					paramsString = ((CameraImageAccess)QRReader.GetComponent(typeof(CameraImageAccess))).GetText().ToString();
+					paramsString = QRReader.GetComponent<CameraImageAccess>().GetText().ToString();
 					ParseParamsString();
 					int _st = resourceID;
 					
@@ -1607,7 +1607,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 			Debug.LogError("no network or server found!");
 			
 				hasNetwork = false;
-				((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).Hidden = true;
+				buttonsManager.GetComponent<cubeButtons>().Hidden = true;
 				StartCoroutine(ChangeModeTo(cubeViewerMode.cvm_cacheList));
 				InitializeCacheList(true);
 		} else {
@@ -1712,7 +1712,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 		if (!string.IsNullOrEmpty(www.error)) {
 			Debug.LogError("unreachable resource: " +www.error);
 			hasNetwork = false;
-			((cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons))).Hidden = true;
+			buttonsManager.GetComponent<cubeButtons>().Hidden = true;
 			StartCoroutine(ChangeModeTo(cubeViewerMode.cvm_cacheList));
 			yield break;
 		}
@@ -1766,12 +1766,12 @@ public class ProjectDownloadManager : MonoBehaviour {
 					resLinks[x].dispObject = (GameObject) Instantiate(linkVRPrefab,resLinks[x].pos.normalized * linkVRDistance,Quaternion.identity);
 					resLinks[x].dispObject.name = resLinks[x].dispObject.name+"_"+resLinks[x].toName;
 					resLinks[x].dispObject.transform.parent = display_container.transform;
-					((pin3d_script)resLinks[x].dispObject.GetComponent(typeof(pin3d_script))).SetText(resLinks[x].toName);
+					resLinks[x].dispObject.GetComponent<pin3d_script>().SetText(resLinks[x].toName);
 				} else if (linkPrefabObject) {
 					resLinks[x].dispObject = (GameObject) Instantiate(linkPrefabObject,resLinks[x].pos,Quaternion.identity);
 					resLinks[x].dispObject.name = resLinks[x].dispObject.name+"_"+resLinks[x].toName;
 			 		resLinks[x].dispObject.transform.parent = display_container.transform;
-					((pin_script)resLinks[x].dispObject.GetComponent(typeof(pin_script))).Initialize(resLinks[x].pos, resLinks[x].toName);
+					resLinks[x].dispObject.GetComponent<pin_script>().Initialize(resLinks[x].pos, resLinks[x].toName);
 				}
 			} else resLinks[x] = null;
 		}
@@ -1834,7 +1834,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 		SaveProjectJSON(daJSON);
 		ApplyCube(-1);
 		if (buttonsManager) {
-			cubeButtons _cbut = (cubeButtons)buttonsManager.GetComponent(typeof(cubeButtons));
+			cubeButtons _cbut = buttonsManager.GetComponent<cubeButtons>();
 			_cbut.Clear(cubeCount);
 				for (int x=0;x<cubeCount;x++) {
 					json _cj = daJSON._get("cubes")._get(x);

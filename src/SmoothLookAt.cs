@@ -16,7 +16,7 @@ public class SmoothLookAt : MonoBehaviour
     public float zoomMax = 90.0f;
     private float z = 0.0f;
     private float zvel = 0.0f;
-    public int destZ = ((int)60.0f);
+    public int destZ = 60;
     private float lastTouchesDist = 0.0f;
     private Vector2 touchMidpoint = default(Vector2);
     private float lastYRot = 0.0f;
@@ -31,7 +31,7 @@ public class SmoothLookAt : MonoBehaviour
 
     public virtual void LateUpdate()
     {
-        if ((bool)target)
+        if (target)
         {
             if (Input.touchCount >= 2)
             {
@@ -42,7 +42,7 @@ public class SmoothLookAt : MonoBehaviour
                     touchMidpoint += Input.GetTouch(i).position;
                 }
 
-                touchMidpoint /= ((float)Input.touchCount);
+                touchMidpoint /= Input.touchCount;
                 float maxDist = 0.0f;
                 for (i = 0; i < Input.touchCount; i++)
                 {
@@ -79,7 +79,7 @@ public class SmoothLookAt : MonoBehaviour
             {
                 if (MouseOrbit.useGyroOnly)
                 {
-                    transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.Euler(((float)90), lastYRot - MouseOrbit.gyroNorthOffset, ((float)0)) * ConvertRotation(Input.gyro.attitude), Time.deltaTime * gyroDamping);
+                    transform.rotation = Quaternion.Slerp(transform.rotation, Quaternion.Euler(90, lastYRot - MouseOrbit.gyroNorthOffset, 0) * ConvertRotation(Input.gyro.attitude), Time.deltaTime * gyroDamping);
                 }
                 else
                 {
@@ -91,25 +91,25 @@ public class SmoothLookAt : MonoBehaviour
                 }
 
                 // With damping 6 the smooth time is 0.06 s.
-                GetComponent<Camera>().fieldOfView = Mathf.SmoothDamp(GetComponent<Camera>().fieldOfView, ((float)destZ), ref zvel, damping * 0.01f);
+                GetComponent<Camera>().fieldOfView = Mathf.SmoothDamp(GetComponent<Camera>().fieldOfView, destZ, ref zvel, damping * 0.01f);
             }
             else if (MouseOrbit.useGyroOnly)
             {
-                transform.rotation = Quaternion.Euler(((float)90), ((float)0), ((float)0)) * ConvertRotation(Input.gyro.attitude);
+                transform.rotation = Quaternion.Euler(90, 0, 0) * ConvertRotation(Input.gyro.attitude);
             }
             else
                 transform.LookAt(target);
 
             // 0 at zoomMin and 1 at zoomMax. With the defaults, a field of view of 57.5 gives 0.5,
             // so orbit speed follows the zoom level.
-            float mult = (float)(GetComponent<Camera>().fieldOfView - zoomMin) / (((float)zoomMax) - ((float)zoomMin));
-            ((MouseOrbit)target.gameObject.GetComponent(typeof(MouseOrbit))).SetSpeedMult(mult);
+            float mult = (GetComponent<Camera>().fieldOfView - zoomMin) / (zoomMax - zoomMin);
+            target.gameObject.GetComponent<MouseOrbit>().SetSpeedMult(mult);
         }
     }
 
     public virtual void Start()
     {
-        if ((bool)GetComponent<Rigidbody>())
+        if (GetComponent<Rigidbody>())
             GetComponent<Rigidbody>().freezeRotation = true;
     }
 
@@ -128,7 +128,7 @@ public class SmoothLookAt : MonoBehaviour
         zoomMax = 90.0f;
         z = 0.0f;
         zvel = 0.0f;
-        destZ = ((int)60.0f);
+        destZ = 60;
         lastTouchesDist = 0.0f;
     }
 }

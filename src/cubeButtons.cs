@@ -18,20 +18,20 @@ public class cubeButtons : MonoBehaviour
     public bool Hidden = true;
     private bool lastHidden = false;
     public GameObject[] Buttons;
-    public float hiddenPos = ((float)24);
-    public float shownPos = ((float)200);
+    public float hiddenPos = 24;
+    public float shownPos = 200;
     private float destPos;
-    public float hiderSpeed = ((float)5);
-    public float functionButtonSize = ((float)64);
-    public Vector2 functionButtonOffset = new Vector2(((float)5), ((float)5));
-    public float buttonImageSize = ((float)128);
-    public Vector2 buttonOffset = new Vector2(((float)5), ((float)25));
+    public float hiderSpeed = 5;
+    public float functionButtonSize = 64;
+    public Vector2 functionButtonOffset = new Vector2(5, 5);
+    public float buttonImageSize = 128;
+    public Vector2 buttonOffset = new Vector2(5, 25);
     [NonSerialized]
     public static int hideCounter = 0;
     public GameObject butPrefab;
     public GameObject butDrag;
     public GameObject topmenuDrag;
-    public float topmenuDropdown = ((float)69);
+    public float topmenuDropdown = 69;
     private float topmenuDest;
     [NonSerialized]
     public static bool isUnderFinger = false;
@@ -90,7 +90,7 @@ public class cubeButtons : MonoBehaviour
             int fPos = 0;
             Vector3 Pos = new Vector3();
 
-            if ((bool)listButton)
+            if (listButton)
             {
                 // Slot n's centre x is offset + n*(size+offset) + size/2. With the defaults, slot
                 // 1 is 5 + 69 + 32 = 106 before DPI scaling.
@@ -100,7 +100,7 @@ public class cubeButtons : MonoBehaviour
                 fPos++;
             }
 
-            if ((bool)qrButton)
+            if (qrButton)
             {
                 if (Application.isEditor || Application.platform == RuntimePlatform.Android)
                 {
@@ -114,7 +114,7 @@ public class cubeButtons : MonoBehaviour
                     qrButton.SetActive(false);
             }
 
-            if ((bool)gyroButton)
+            if (gyroButton)
             {
                 if (Application.isEditor || SystemInfo.supportsGyroscope)
                 {
@@ -130,7 +130,7 @@ public class cubeButtons : MonoBehaviour
                     gyroButton.SetActive(false);
             }
 
-            if ((bool)vrButton)
+            if (vrButton)
             {
                 if (Application.isEditor || SystemInfo.supportsGyroscope)
                 {
@@ -144,21 +144,21 @@ public class cubeButtons : MonoBehaviour
                     vrButton.SetActive(false);
             }
 
-            if ((bool)shutdownButton)
+            if (shutdownButton)
             {
                 Pos = new Vector3(Screen.width - DPITester.DPIScale(functionButtonSize * 0.5f + functionButtonOffset.x), DPITester.DPIScale(functionButtonOffset.y), 0.5f);
                 shutdownButton.GetComponent<pin_script>().imageSize = new Vector2(functionButtonSize, functionButtonSize);
                 shutdownButton.GetComponent<pin_script>().InitializeSS(Pos, "");
             }
 
-            if ((bool)menuButton)
+            if (menuButton)
             {
                 Pos = new Vector3(Screen.width - DPITester.DPIScale(functionButtonSize * 0.5f + functionButtonOffset.x), -DPITester.DPIScale(functionButtonOffset.y + functionButtonSize), 0.5f);
                 menuButton.GetComponent<pin_script>().imageSize = new Vector2(functionButtonSize, functionButtonSize);
                 menuButton.GetComponent<pin_script>().InitializeSS(Pos, "");
             }
 
-            if ((bool)offlineIcon)
+            if (offlineIcon)
             {
                 // Checked only on a width change, so a change in network state shows up only after
                 // the next resize.
@@ -182,11 +182,11 @@ public class cubeButtons : MonoBehaviour
     /// </summary>
     public virtual IEnumerator AddButton(string _name, string _image, string _orgFName)
     {
-        if ((bool)butPrefab && Buttons != null)
+        if (butPrefab && Buttons != null)
         {
             int i = -1;
             bool found = false;
-            for (i = 0; i < Extensions.get_length((System.Array)(Buttons)); i++)
+            for (i = 0; i < Buttons.Length; i++)
                 if (Buttons[i] == null)
                 {
                     found = true;
@@ -211,7 +211,7 @@ public class cubeButtons : MonoBehaviour
                 yield break;
 
             GUITexture image = Buttons[i].GetComponent<pin_script>().image;
-            if ((bool)image)
+            if (image)
             {
                 image.texture = www.textureNonReadable;
                 float z = 0.3f;
@@ -223,7 +223,7 @@ public class cubeButtons : MonoBehaviour
             }
 
             GUIText label = Buttons[i].GetComponent<pin_script>().text;
-            if ((bool)label)
+            if (label)
             {
                 float z = 0.3f;
                 Vector3 LP = label.transform.localPosition;
@@ -272,7 +272,7 @@ public class cubeButtons : MonoBehaviour
         
         // Activated before the slide so showing is visible. When hiding, it is deactivated only
         // after the panel snaps into place.
-        if ((bool)butDrag) butDrag.SetActive(true);
+        if (butDrag) butDrag.SetActive(true);
         
         while (transform.localPosition.y != destPos
              || (topmenuDrag.transform.localPosition.y != topmenuDest))
@@ -295,7 +295,7 @@ public class cubeButtons : MonoBehaviour
                 Vector3 vector3 = transform.localPosition;
                 vector3.y = knn;
                 transform.localPosition = vector3;
-                if ((bool)butDrag)
+                if (butDrag)
                 {
                     if (doHide) butDrag.SetActive(false);
                 }
@@ -326,13 +326,13 @@ public class cubeButtons : MonoBehaviour
         GetComponent<GUITexture>().pixelInset = vector2;
 
         if (Buttons != null)
-            maxButOffset = (Mathf.Min(Screen.width - DPITester.DPIScale(Extensions.get_length((System.Array)(Buttons)) * (buttonImageSize + buttonOffset.x) + buttonOffset.x), 0)) / Screen.width;
+            maxButOffset = (Mathf.Min(Screen.width - DPITester.DPIScale(Buttons.Length * (buttonImageSize + buttonOffset.x) + buttonOffset.x), 0)) / Screen.width;
     }
     public virtual void Start()
     {
         lastHidden = Hidden;
         MaintainSize();
-        if ((bool)topmenuDrag)
+        if (topmenuDrag)
         {
             topmenuDrag.SetActive(true);
             RealignMenuButtons();
@@ -344,7 +344,7 @@ public class cubeButtons : MonoBehaviour
         MaintainSize();
         StartCoroutine_Auto(PerformHideIfNeeded());
 
-        if ((bool)topmenuDrag)
+        if (topmenuDrag)
             RealignMenuButtons();
 
         if (Input.touchCount == 1)
@@ -387,9 +387,9 @@ public class cubeButtons : MonoBehaviour
         int foundButt = 1;
         if (Buttons != null && butDrag.activeSelf)
         {
-            for (int i = 0; i < Extensions.get_length((System.Array)(Buttons)); i++)
+            for (int i = 0; i < Buttons.Length; i++)
             {
-                if ((bool)Buttons[i] && Buttons[i].activeSelf && ((pin_script)Buttons[i].GetComponent(typeof(pin_script))).checkClick(_pos))
+                if (Buttons[i] && Buttons[i].activeSelf && Buttons[i].GetComponent<pin_script>().checkClick(_pos))
                 {
                     foundButt = -i;
                     Hidden = true;
@@ -398,22 +398,22 @@ public class cubeButtons : MonoBehaviour
             }
         }
 
-        if ((bool)qrButton && qrButton.activeSelf && qrButton.GetComponent<pin_script>().checkClick(_pos))
+        if (qrButton && qrButton.activeSelf && qrButton.GetComponent<pin_script>().checkClick(_pos))
             foundButt = 3;
 
-        if ((bool)listButton && listButton.activeSelf && listButton.GetComponent<pin_script>().checkClick(_pos))
+        if (listButton && listButton.activeSelf && listButton.GetComponent<pin_script>().checkClick(_pos))
             foundButt = 4;
 
-        if ((bool)gyroButton && gyroButton.activeSelf && gyroButton.GetComponent<pin_script>().checkClick(_pos))
+        if (gyroButton && gyroButton.activeSelf && gyroButton.GetComponent<pin_script>().checkClick(_pos))
             foundButt = 5;
 
-        if ((bool)vrButton && vrButton.activeSelf && vrButton.GetComponent<pin_script>().checkClick(_pos))
+        if (vrButton && vrButton.activeSelf && vrButton.GetComponent<pin_script>().checkClick(_pos))
             foundButt = 7;
 
-        if ((bool)shutdownButton && shutdownButton.activeSelf && shutdownButton.GetComponent<pin_script>().checkClick(_pos))
+        if (shutdownButton && shutdownButton.activeSelf && shutdownButton.GetComponent<pin_script>().checkClick(_pos))
             foundButt = 6;
 
-        if ((bool)menuButton && menuButton.activeSelf && menuButton.GetComponent<pin_script>().checkClick(_pos))
+        if (menuButton && menuButton.activeSelf && menuButton.GetComponent<pin_script>().checkClick(_pos))
         {
             foundButt = 2;
             Hidden = !Hidden;
@@ -442,9 +442,9 @@ public class cubeButtons : MonoBehaviour
         int i;
         if (Buttons != null)
         {
-            for (i = 0; i < Extensions.get_length((System.Array)(Buttons)); i++)
+            for (i = 0; i < Buttons.Length; i++)
             {
-                if ((bool)Buttons[i]) Destroy(Buttons[i]);
+                if (Buttons[i]) Destroy(Buttons[i]);
                 Buttons[i] = null;
             }
         }
@@ -479,11 +479,11 @@ public class cubeButtons : MonoBehaviour
             case EButtID.ebi_vr: obj = vrButton; break;
         }
 
-        if ((bool)obj)
+        if (obj)
         {
             pin_script ps = obj.GetComponent<pin_script>();
             // Toggles only when the shown image differs from the requested state.
-            if ((bool)ps && ps.currentImage != _state)
+            if (ps && ps.currentImage != _state)
                 ps.toggleImage();
         }
     }

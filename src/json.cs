@@ -57,11 +57,11 @@ public partial class json  {
 	}
 
 	public virtual string toString () {
-		string result = (string)null;
+		string result = null;
 		switch (type) {
 		case jsonType._null:
 			// Null gives a C# null string, unlike stringify which gives "null".
-			result = (string)null;
+			result = null;
 			break;
 		case jsonType._string:
 		case jsonType._undefined:

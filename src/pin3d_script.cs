@@ -38,12 +38,12 @@ public class pin3d_script : MonoBehaviour
 	
 	public bool checkClick()
 	{
-		if (GetComponent(typeof(VRInteractiveItem)))
+		if (GetComponent<VRInteractiveItem>())
 		{
 			// Reading wasClicked clears it, so each click is reported once; a second call in the
 			// same frame returns false.
-			var _clicked = (GetComponent(typeof(VRInteractiveItem)) as VRInteractiveItem).wasClicked;
-			(GetComponent(typeof(VRInteractiveItem)) as VRInteractiveItem).wasClicked = false;
+			var _clicked = GetComponent<VRInteractiveItem>().wasClicked;
+			GetComponent<VRInteractiveItem>().wasClicked = false;
 			return _clicked;
 		}
 		return false;
@@ -51,6 +51,6 @@ public class pin3d_script : MonoBehaviour
 	
 	public bool checkOver()
 	{
-		return (GetComponent(typeof(VRInteractiveItem)) as VRInteractiveItem) && (GetComponent(typeof(VRInteractiveItem)) as VRInteractiveItem).m_IsOver;
+		return GetComponent<VRInteractiveItem>() && GetComponent<VRInteractiveItem>().m_IsOver;
 	}
 }

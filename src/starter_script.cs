@@ -17,6 +17,6 @@ public class starter_script : MonoBehaviour
 	{
 		if (async != null)
 		if (progress_obj)
-		(progress_obj.GetComponent(typeof(screenspace)) as screenspace).SetProgress ( async.progress );
+		progress_obj.GetComponent<screenspace>().SetProgress ( async.progress );
 	}
 }
