@@ -1254,14 +1254,14 @@ public class ProjectDownloadManager : MonoBehaviour {
 				ApplyCube(_clicked);
 			} else {
 				_clicked *= -1;
-				if (_clicked == 3) {
+				if (_clicked == (int)EButtID.ebi_qr) {
 					buttonsManager.GetComponent<cubeButtons>().Hidden = true;
 					StartCoroutine(ChangeModeTo(cubeViewerMode.cvm_scan));
-				} else if (_clicked == 4) {
+				} else if (_clicked == (int)EButtID.ebi_list) {
 					buttonsManager.GetComponent<cubeButtons>().Hidden = true;
 					StartCoroutine(ChangeModeTo(cubeViewerMode.cvm_cacheList));
 					InitializeCacheList(true);
-				} else if (_clicked == 5) {
+				} else if (_clicked == (int)EButtID.ebi_gyro) {
 					if (Camera.main.gameObject.GetComponent<GvrHead>()) {
 						Camera.main.gameObject.GetComponent<GvrHead>().trackRotation = !Camera.main.gameObject.GetComponent<GvrHead>().trackRotation;
 					} else {
@@ -1269,7 +1269,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 					}
 					buttonsManager.GetComponent<cubeButtons>().Hidden = true;
 				}
-				  else if (_clicked == 7) {
+				  else if (_clicked == (int)EButtID.ebi_vr) {
 					if (GvrViewer.HasInstance ()) {
 						GvrViewer.Instance.VRModeEnabled = !GvrViewer.Instance.VRModeEnabled;
 						buttonsManager.GetComponent<cubeButtons>().Hidden = true;
@@ -1312,7 +1312,7 @@ public class ProjectDownloadManager : MonoBehaviour {
 							}
 						}
 					}
-				} else if (_clicked == 6) {
+				} else if (_clicked == (int)EButtID.ebi_exit) {
 					if (Application.isPlaying && !Application.isEditor && !Application.isWebPlayer) {
 						workCounter++;			
 						quiting = true;

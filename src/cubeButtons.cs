@@ -214,9 +214,8 @@ public class cubeButtons : MonoBehaviour
             if (image)
             {
                 image.texture = www.textureNonReadable;
-                float z = 0.3f;
                 Vector3 LP = image.transform.localPosition;
-                LP.z = z;
+                LP.z = 0.3f;
                 image.transform.localPosition = LP;
                 // Layer 5 is Unity's built-in UI layer.
                 image.gameObject.layer = 5;
@@ -225,9 +224,8 @@ public class cubeButtons : MonoBehaviour
             GUIText label = Buttons[i].GetComponent<pin_script>().text;
             if (label)
             {
-                float z = 0.3f;
                 Vector3 LP = label.transform.localPosition;
-                LP.z = z;
+                LP.z = 0.3f;
                 label.transform.localPosition = LP;
                 label.material = null;
                 label.gameObject.layer = 5;
@@ -291,9 +289,8 @@ public class cubeButtons : MonoBehaviour
             if (doHide && (transform.localPosition.y - destPos) < 0.001f
                 || !doHide && (destPos - transform.localPosition.y) < 0.001f)
             {
-                float knn = destPos;
                 Vector3 vector3 = transform.localPosition;
-                vector3.y = knn;
+                vector3.y = destPos;
                 transform.localPosition = vector3;
                 if (butDrag)
                 {
@@ -304,9 +301,8 @@ public class cubeButtons : MonoBehaviour
             if (doHide && (-topmenuDrag.transform.localPosition.y + topmenuDest) < 0.001f
                 || !doHide && (topmenuDrag.transform.localPosition.y - topmenuDest) < 0.001f)
             {
-                float qiut = topmenuDest;
                 Vector3 vector4 = topmenuDrag.transform.localPosition;
-                vector4.y = qiut;
+                vector4.y = topmenuDest;
                 topmenuDrag.transform.localPosition = vector4;
             }
             if (curr_hc != hideCounter) yield break;
@@ -384,7 +380,7 @@ public class cubeButtons : MonoBehaviour
     /// </summary>
     public virtual int checkClick(Vector3 _pos)
     {
-        int foundButt = 1;
+        int foundButt = (int)EButtID.ebi_none;
         if (Buttons != null && butDrag.activeSelf)
         {
             for (int i = 0; i < Buttons.Length; i++)
@@ -399,29 +395,29 @@ public class cubeButtons : MonoBehaviour
         }
 
         if (qrButton && qrButton.activeSelf && qrButton.GetComponent<pin_script>().checkClick(_pos))
-            foundButt = 3;
+            foundButt = (int)EButtID.ebi_qr;
 
         if (listButton && listButton.activeSelf && listButton.GetComponent<pin_script>().checkClick(_pos))
-            foundButt = 4;
+            foundButt = (int)EButtID.ebi_list;
 
         if (gyroButton && gyroButton.activeSelf && gyroButton.GetComponent<pin_script>().checkClick(_pos))
-            foundButt = 5;
+            foundButt = (int)EButtID.ebi_gyro;
 
         if (vrButton && vrButton.activeSelf && vrButton.GetComponent<pin_script>().checkClick(_pos))
-            foundButt = 7;
+            foundButt = (int)EButtID.ebi_vr;
 
         if (shutdownButton && shutdownButton.activeSelf && shutdownButton.GetComponent<pin_script>().checkClick(_pos))
-            foundButt = 6;
+            foundButt = (int)EButtID.ebi_exit;
 
         if (menuButton && menuButton.activeSelf && menuButton.GetComponent<pin_script>().checkClick(_pos))
         {
-            foundButt = 2;
+            foundButt = (int)EButtID.ebi_menu;
             Hidden = !Hidden;
         }
 
-        if (foundButt == 1 && GetComponent<GUITexture>().HitTest(_pos))
+        if (foundButt == (int)EButtID.ebi_none && GetComponent<GUITexture>().HitTest(_pos))
         {
-            foundButt = 2;
+            foundButt = (int)EButtID.ebi_menu;
             Hidden = !Hidden;
         }
 
