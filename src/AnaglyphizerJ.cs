@@ -75,7 +75,7 @@ public class AnaglyphizerJ : MonoBehaviour {
                 // The eye textures are always landscape: the longer screen side is the width and
                 // the shorter side the height.
                 float screenSize = Mathf.Max(Screen.width, Screen.height);
-                float b = Mathf.Min(Screen.width, Screen.height);
+                float shortSide = Mathf.Min(Screen.width, Screen.height);
 				//create two new camera
 				leftEye = new GameObject("leftEye", typeof(Camera));
 				rightEye = new GameObject("rightEye", typeof(Camera));
@@ -86,8 +86,8 @@ public class AnaglyphizerJ : MonoBehaviour {
 
 				// Fields are typed as object, so every use casts back with "as RenderTexture" or
 				// "as Texture".
-				leftEyeRT = new RenderTexture ((int)screenSize, (int)b, 24);
-				rightEyeRT = new RenderTexture ((int)screenSize, (int)b, 24);
+				leftEyeRT = new RenderTexture ((int)screenSize, (int)shortSide, 24);
+				rightEyeRT = new RenderTexture ((int)screenSize, (int)shortSide, 24);
 				leftEye.GetComponent<Camera>().targetTexture = (leftEyeRT as RenderTexture);
 				rightEye.GetComponent<Camera>().targetTexture = (rightEyeRT as RenderTexture);
 				
@@ -118,9 +118,9 @@ public class AnaglyphizerJ : MonoBehaviour {
 				rightEye.transform.parent = this.transform;
 				
 				//setting the eye camera layers
-				int a = -33;
-				leftEye.GetComponent<Camera>().cullingMask = a;
-				rightEye.GetComponent<Camera>().cullingMask = a;
+				int eyeCullingMask = -33;
+				leftEye.GetComponent<Camera>().cullingMask = eyeCullingMask;
+				rightEye.GetComponent<Camera>().cullingMask = eyeCullingMask;
 				this.GetComponent<Camera>().cullingMask = 32;
 				
 				//backgroundColor sethesetting

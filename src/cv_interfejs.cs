@@ -48,19 +48,19 @@ public class cv_interfejs : MonoBehaviour
 
         if (GUI.tooltip != string.Empty)
         {
-            int sumB = 0;
+            int mouseY = 0;
             // Mouse y is measured from the bottom while GUI y is measured from the top. A floor of
             // 24 keeps the 24 px tall box on screen.
             if (Input.mousePosition.y >= 24)
-                sumB = ((int)Input.mousePosition.y);
+                mouseY = ((int)Input.mousePosition.y);
             else
-                sumB = 24;
+                mouseY = 24;
 
             // Within 220 px of the right edge, the tooltip flips to the left of the cursor.
             if (Input.mousePosition.x + 220 >= Screen.width)
-                GUI.Box(new Rect(Input.mousePosition.x - 210, (Screen.height - sumB), 200, 24), GUI.tooltip);
+                GUI.Box(new Rect(Input.mousePosition.x - 210, (Screen.height - mouseY), 200, 24), GUI.tooltip);
             else
-                GUI.Box(new Rect(Input.mousePosition.x + 20, (Screen.height - sumB), 200, 24), GUI.tooltip);
+                GUI.Box(new Rect(Input.mousePosition.x + 20, (Screen.height - mouseY), 200, 24), GUI.tooltip);
         }
     }
 
