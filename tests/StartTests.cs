@@ -29,7 +29,7 @@ public class StartTests
 	[Fact]
 	public void LaunchUriOpensItsProjectWithFilesFromTheAlternativeServer()
 	{
-		string afs = "file://" + Path.Combine(Viewer.Repo, "stubs", "ContentServer", "data") + "/";
+		string afs = "file://" + Viewer.SampleData + "/";
 		using (var v = new Viewer(o => { o.Uri = "cubeviewer://open?erid=122&afs=" + afs; }))
 		{
 			v.Shown("Pier");
@@ -99,7 +99,7 @@ public class StartTests
 	{
 		using (var v = new Viewer())
 		{
-			var all = Directory.GetFiles(Path.Combine(Viewer.Repo, "stubs", "ContentServer", "data", "Files"), "p121_*").Select(Path.GetFileName).ToArray();
+			var all = Directory.GetFiles(Path.Combine(Viewer.SampleData, "Files"), "p121_*").Select(Path.GetFileName).ToArray();
 			Assert.Equal(21, all.Length);
 			v.Until(() => all.All(f => File.Exists(v.File("images/" + f))));
 		}

@@ -14,6 +14,7 @@ public class Viewer : IDisposable
 {
 	public const float Dt = 0.05f;
 	public static readonly string Repo = FindRepo();
+	public static readonly string SampleData = Path.Combine(Repo, "stubs", "ContentServer", "data");
 	static ContentServer server;
 	public readonly Options Options;
 	readonly bool ownsData;
@@ -29,7 +30,7 @@ public class Viewer : IDisposable
 	{
 		get
 		{
-			if (server == null) server = new ContentServer(FreePort(), Path.Combine(Repo, "stubs", "ContentServer", "data"));
+			if (server == null) server = new ContentServer(FreePort(), SampleData);
 			return server.Url;
 		}
 	}
@@ -46,9 +47,9 @@ public class Viewer : IDisposable
 	/// <summary>A content server of the test's own over a fresh copy of the sample data; files is the copy's Files folder.</summary>
 	public static ContentServer CopyServer(out string files)
 	{
-		string src = Path.Combine(Repo, "stubs", "ContentServer", "data"), dir = Path.Combine(Path.GetTempPath(), "cv-data-" + Guid.NewGuid().ToString("N"));
+		string dir = Path.Combine(Path.GetTempPath(), "cv-data-" + Guid.NewGuid().ToString("N"));
 		files = Path.Combine(dir, "Files");
-		CopyTree(src, dir);
+		CopyTree(SampleData, dir);
 		return new ContentServer(FreePort(), dir);
 	}
 
@@ -143,7 +144,7 @@ public class Viewer : IDisposable
 	public static string Colour(string file)
 	{
 		var t = new Texture2D(1, 1);
-		t.LoadImage(System.IO.File.ReadAllBytes(Path.Combine(Repo, "stubs", "ContentServer", "data", "Files", file)));
+		t.LoadImage(System.IO.File.ReadAllBytes(Path.Combine(SampleData, "Files", file)));
 		return Program.Rgb(t);
 	}
 
