@@ -40,6 +40,7 @@ public class cubeButtons : MonoBehaviour
     private Vector3 lastFingerPos = default(Vector3);
     private float initialOffset;
     private float lastSWidth = 0.0f;
+    private bool lastHasNetwork = true;
     private float _targetPos;
     /// <summary>
     /// Saves under persistentDataPath/images using only the file-name part of fileName. An existing
@@ -77,15 +78,16 @@ public class cubeButtons : MonoBehaviour
     }
 
     /// <summary>
-    /// Does work only when the screen width changes. Left-side buttons are packed in the order
-    /// list, qr, gyro, vr, and inactive ones leave no gap. The exit, menu and offline icons are
-    /// placed from the right edge.
+    /// Does work only when the screen width or the network state changes. Left-side buttons are
+    /// packed in the order list, qr, gyro, vr, and inactive ones leave no gap. The exit, menu and
+    /// offline icons are placed from the right edge.
     /// </summary>
     public virtual void RealignMenuButtons()
     {
-        if (lastSWidth != Screen.width)
+        if (lastSWidth != Screen.width || lastHasNetwork != ProjectDownloadManager.hasNetwork)
         {
             lastSWidth = Screen.width;
+            lastHasNetwork = ProjectDownloadManager.hasNetwork;
             float shift = functionButtonSize + functionButtonOffset.x;
             int fPos = 0;
             Vector3 Pos = new Vector3();
@@ -160,8 +162,8 @@ public class cubeButtons : MonoBehaviour
 
             if (offlineIcon)
             {
-                // Checked only on a width change, so a change in network state shows up only after
-                // the next resize.
+                // Checked on a width change and on a change in network state, so the icon shows
+                // as soon as the server check or a request fails.
                 if (!ProjectDownloadManager.hasNetwork)
                 {
                     offlineIcon.SetActive(true);

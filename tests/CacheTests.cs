@@ -42,6 +42,7 @@ public class CacheTests
 			v.Until(() => v.Logged("no network or server found!") && v.Pdm._viewMode == cubeViewerMode.cvm_cacheList);
 			Assert.True(v.Buttons.Hidden);
 			v.Frames(20);
+			Assert.True(v.Buttons.offlineIcon.activeSelf);
 			Assert.Equal(new[] { "Old Town", "Harbour" }, Items().Select(g => g.GetComponent<pin_script>().text.text));
 			Assert.Equal(Viewer.Colour("p122_c601_prev.png"), Program.Rgb((Texture2D)Item("Harbour").GetComponent<pin_script>().image.texture));
 			v.Tap(Item("Harbour"));

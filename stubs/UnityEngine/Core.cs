@@ -324,7 +324,7 @@ namespace UnityEngine
 		public static void Frame(float dt)
 		{
 			Time.Advance(dt);
-			foreach (MonoBehaviour m in Running()) if (!m.started && !m.destroyed) { m.started = true; Call(m, "Start", null, false); }
+			foreach (MonoBehaviour m in Running()) if (!m.started && !m.destroyed && m.enabled && m.gameObject.activeInHierarchy) { m.started = true; Call(m, "Start", null, false); }
 			foreach (MonoBehaviour m in Running()) if (m.started) Call(m, "Update", null, false);
 			foreach (Coroutine co in coroutines.ToArray())
 			{
